@@ -1,0 +1,4 @@
+namespace lanrinia
+{
+    public delegate void ClickEvent();
+}

@@ -1,0 +1,7 @@
+namespace lanrinia
+{
+    using Newtonsoft.Json.Linq;
+    using System;
+
+    public delegate void GetMemberOnlieDone(JObject obj, Exception ex);
+}

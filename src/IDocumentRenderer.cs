@@ -1,0 +1,9 @@
+namespace lanrinia
+{
+    using System.Windows.Documents;
+
+    public interface IDocumentRenderer
+    {
+        void Render(FlowDocument doc, object data);
+    }
+}
