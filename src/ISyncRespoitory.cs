@@ -1,5 +1,4 @@
 using System;
-using Common.Utilities;
 using Newtonsoft.Json;
 
 namespace lanrinia

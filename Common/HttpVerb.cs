@@ -1,0 +1,9 @@
+namespace Common
+{
+    public enum HttpVerb
+    {
+        GET,
+        POST,
+        PUT
+    }
+}
