@@ -128,7 +128,7 @@ namespace lanrinia
         /// <param name="doneEvent">确定回调方法</param>
         /// <param name="cancelEvent">取消回调方法</param>
         /// <param name="owner">在哪个Window显示 可为null</param>
-        public static void ShowWaring(string msg, string title, ClickEvent doneEvent = null, ClickEvent cancelEvent = null,Window owner = null)
+        public static void ShowWaring(string msg, string title = "提示", ClickEvent doneEvent = null, ClickEvent cancelEvent = null,Window owner = null)
         {
             MsgBox.Show(msg, title, MessageIconType.WARING, MessageButtonType.DONE, doneEvent, cancelEvent, owner);
         }
@@ -149,7 +149,7 @@ namespace lanrinia
         /// Runs on the UI thread through the dispatcher, so it can be called from any thread. The
         /// caller blocks until the modal dialog closes.
         /// </summary>
-        public static void Show(string msg,string title,MessageIconType icon, MessageButtonType type , ClickEvent doneEvent = null, 
+        public static void Show(string msg,string title,MessageIconType icon = MessageIconType.WARING, MessageButtonType type = MessageButtonType.DONE, ClickEvent doneEvent = null, 
             ClickEvent cancelEvent = null, Window owner = null)
         {
             Application.Current.Dispatcher.Invoke(() =>

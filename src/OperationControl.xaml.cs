@@ -1,4 +1,3 @@
-using Com.Alipay;
 using Common;
 using System.Windows;
 using System.Windows.Controls;

@@ -5,8 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Common;
-using zaldezo.et.bll;
-using zaldezo.et.dal;
 using Newtonsoft.Json.Linq;
 
 namespace lanrinia

@@ -71,7 +71,7 @@ namespace lanrinia
             // Printing is deferred until the dispatcher is idle, so this method returns before
             // anything prints. Print errors are reported by DoPrintSummary, not here.
             Application.Current.Dispatcher.BeginInvoke(
-                (DoPrintSummaryMethod)DoPrintSummary, DispatcherPriority.ApplicationIdle, pdlg, doc.DocumentPaginator);
+                (DoPrintSummaryMethod)DoPrintSummary, DispatcherPriority.ApplicationIdle, pdlg, ((IDocumentPaginatorSource)doc).DocumentPaginator);
             App.showToast("正在打印交班单");
         }
 
@@ -112,7 +112,7 @@ namespace lanrinia
                 FlowDocument doc = PrintPreviewWindow.LoadDocumentAndRender("/Print/PutAccountDocument.xaml", data,
                     new PutAccountDocumentRenderer());
                 Application.Current.Dispatcher.BeginInvoke(
-                    (DoPrintTicketMethod)DoPrintTicket, DispatcherPriority.ApplicationIdle, pdlg, doc.DocumentPaginator, 0);
+                    (DoPrintTicketMethod)DoPrintTicket, DispatcherPriority.ApplicationIdle, pdlg, ((IDocumentPaginatorSource)doc).DocumentPaginator, 0);
             }
             catch (Exception)
             {
@@ -160,7 +160,7 @@ namespace lanrinia
                     if (isFirst)
                     {
                         Application.Current.Dispatcher.BeginInvoke(
-                            (DoPrintTicketMethod)DoPrintTicket, DispatcherPriority.ApplicationIdle, pdlg, doc.DocumentPaginator, 0);
+                            (DoPrintTicketMethod)DoPrintTicket, DispatcherPriority.ApplicationIdle, pdlg, ((IDocumentPaginatorSource)doc).DocumentPaginator, 0);
                         App.showToast("正在打印小票");
                         isFirst = false;
                     }
@@ -170,7 +170,7 @@ namespace lanrinia
                         // the first waits 3 s inside DoPrintTicket. For example, a printCount of 3
                         // prints at 0 s, about 3 s and about 6 s.
                         Application.Current.Dispatcher.BeginInvoke(
-                            (DoPrintTicketMethod)DoPrintTicket, DispatcherPriority.ApplicationIdle, pdlg, doc.DocumentPaginator, 3);
+                            (DoPrintTicketMethod)DoPrintTicket, DispatcherPriority.ApplicationIdle, pdlg, ((IDocumentPaginatorSource)doc).DocumentPaginator, 3);
                     }
                 }
             }
@@ -214,7 +214,7 @@ namespace lanrinia
                 FlowDocument doc = PrintPreviewWindow.LoadDocumentAndRender("/Print/PickupOrderDocument.xaml", pickupOrder,
                     new PickupOrderDocumentRenderer());
                 Application.Current.Dispatcher.BeginInvoke(
-                    (DoPrintTicketMethod)DoPrintTicket, DispatcherPriority.ApplicationIdle, pdlg, doc.DocumentPaginator, 0);
+                    (DoPrintTicketMethod)DoPrintTicket, DispatcherPriority.ApplicationIdle, pdlg, ((IDocumentPaginatorSource)doc).DocumentPaginator, 0);
                 App.showToast("正在打印小票");
             }
             catch (Exception)

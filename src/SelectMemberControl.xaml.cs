@@ -7,10 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using WPFTouchTestApplication.MyConverter;
-using Com.Alipay.Business;
-using Com.Alipay.Domain;
-using Com.Alipay;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 

@@ -96,11 +96,4 @@ namespace lanrinia
             this.borderBottom.BorderThickness = new Thickness(0, 0, 0, 4);
         }
     }
-
-    public enum TableCellStatus
-    {
-        IDLE, 
-        USE, 
-        BOOKING
-    }
 }

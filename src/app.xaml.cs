@@ -1,5 +1,4 @@
 using Common;
-using Common.DataBase;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using System;

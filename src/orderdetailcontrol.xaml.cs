@@ -10,7 +10,6 @@ using Newtonsoft.Json;
 using System.Net;
 using System.Windows.Media;
 using lanrinia.DAO;
-using Utils;
 
 namespace lanrinia
 {

@@ -125,7 +125,7 @@ namespace lanrinia.DAO
             DataTable dt = SQLiteConn.GetInstance().getDataTable(cmdText);
             return dt;
         }
-        public static List<Dictionary<string, object>> getListByWhere(string table, string whereStr, string orderByStr, string limit)
+        public static List<Dictionary<string, object>> getListByWhere(string table, string whereStr, string orderByStr, string limit = null)
         {
             DataTable dt = getDataTableByWhere(table, whereStr, orderByStr, limit);
             if (dt.Rows.Count > 0)
