@@ -249,27 +249,6 @@ namespace lanrinia
             }
         }
 
-        private void btnPrint_Click(object sender, RoutedEventArgs e)
-        {
-            if (R.orderInfo != null)
-            {
-
-                if (App.mainPage is MainPage)
-                {
-                    ((MainPage)App.mainPage).printTicket(R.orderInfo["_id"].ToString());
-                }
-                else if (App.mainPage is TablePage)
-                {
-                    ((TablePage)App.mainPage).printTicket(R.orderInfo["_id"].ToString());
-                }
-
-            }
-            else
-            {
-                App.showToast("无订单可打印");
-            }
-        }
-
 
 
         //更改会员密码
