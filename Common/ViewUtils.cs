@@ -7,11 +7,11 @@ namespace Common
     public static class ViewUtils
     {
         /// <summary>
-        /// Raises the button's Click as if it were pressed (a disabled or hidden button stays quiet).
+        /// Raises the button's Click as if it were pressed (a disabled button stays quiet; a hidden one is still pressed).
         /// </summary>
         public static void raiseClickEvent(Button b)
         {
-            if (b != null && b.IsEnabled && b.IsVisible)
+            if (b != null && b.IsEnabled)
                 b.RaiseEvent(new RoutedEventArgs(ButtonBase.ClickEvent, b));
         }
     }

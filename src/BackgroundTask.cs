@@ -241,7 +241,7 @@ namespace lanrinia
                             if (R.loginType == R.LOGIN_TYPE_OFFLINE && R.networkType == R.NETWORK_TYPE_ONLINE)
                             {                         
                                 //当有网络时，离线登录的账户尝试重新登录
-                                if (R.user == null) return;
+                                if (R.user == null) continue;
                                 LoginService loginService = new LoginService();
                                 var account = R.user;
                                 // A missing "mobile" or "password" key throws

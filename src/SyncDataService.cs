@@ -54,6 +54,9 @@ namespace lanrinia
         public CancellationTokenSource StartTask()
         {
             IsRuning = true;
+            // the instances are kept and reused: every run starts at page 1 of the latest window
+            pageNo = 1;
+            end = null;
             var cts = new CancellationTokenSource();
             var taskMain = new Task(() =>
             {
