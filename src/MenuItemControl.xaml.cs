@@ -10,14 +10,8 @@ namespace lanrinia
     using System.Windows.Media;
     using System.Windows.Media.Imaging;
 
-    public class MenuItemControl : UserControl, IComponentConnector
+    public partial class MenuItemControl : UserControl
     {
-        internal Border borderLine;
-        internal StackPanel spContent;
-        internal System.Windows.Shapes.Line lineLeft;
-        internal Image imgIcon;
-        internal TextBlock txtTitle;
-        private bool _contentLoaded;
         private Brush defaultColor = new SolidColorBrush((Color) ColorConverter.ConvertFromString("#232428"));
         private Brush iconColor = Application.Current.Resources["DefaultGreen"] as Brush;
         private bool isSelected = false;
@@ -27,45 +21,6 @@ namespace lanrinia
         public MenuItemControl()
         {
             this.InitializeComponent();
-        }
-
-        [DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (!this._contentLoaded)
-            {
-                this._contentLoaded = true;
-                Uri resourceLocator = new Uri("/lanrinia;component/myusercontrol/menuitemcontrol.xaml", UriKind.Relative);
-                Application.LoadComponent(this, resourceLocator);
-            }
-        }
-
-        [DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0"), EditorBrowsable(EditorBrowsableState.Never)]
-        void IComponentConnector.Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 1:
-                    this.borderLine = (Border) target;
-                    return;
-
-                case 2:
-                    this.spContent = (StackPanel) target;
-                    return;
-
-                case 3:
-                    this.lineLeft = (System.Windows.Shapes.Line) target;
-                    return;
-
-                case 4:
-                    this.imgIcon = (Image) target;
-                    return;
-
-                case 5:
-                    this.txtTitle = (TextBlock) target;
-                    return;
-            }
-            this._contentLoaded = true;
         }
 
         public bool Selected
