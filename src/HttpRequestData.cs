@@ -10,7 +10,8 @@ using lanrinia.DAO;
 
 namespace lanrinia
 {
-    [DataContract]
+    // The namespace is the default one, written out: Mono would look it up in the assembly's attributes, which name WPF.
+    [DataContract(Namespace = "http://schemas.datacontract.org/2004/07/lanrinia")]
     public class HttpRequestData
     {
         [DataMember]
@@ -18,12 +19,12 @@ namespace lanrinia
 
     }
 
-    [DataContract]
+    [DataContract(Namespace = "http://schemas.datacontract.org/2004/07/lanrinia")]
     public class HttpResponseData
     {
         public HttpResponseData(JObject data)
         {
-            content = data.ToString().Replace("\r\n", "").Replace(" ", "");
+            content = data.ToString(Newtonsoft.Json.Formatting.None);
         }
         [DataMember]
         public String content { get; set; }
@@ -125,8 +126,19 @@ namespace lanrinia
         public HttpResponseData StartOrder(HttpRequestData requestData)
         {
             var inObj = JObject.Parse(requestData.content);
-            var item = dataSource.startOrder((String)inObj["tableInfoId"]);
-            return new HttpResponseData(JObject.FromObject(item));
+            try
+            {
+                var item = dataSource.startOrder((String)inObj["tableInfoId"]);
+                return new HttpResponseData(JObject.FromObject(item));
+            }
+            catch (Common.UserOperationException e)
+            {
+                // 此桌台已占用: the terminal gets the message as 400 {errMsg}
+                WebOperationContext.Current.OutgoingResponse.StatusCode = System.Net.HttpStatusCode.BadRequest;
+                var responseData = new JObject();
+                responseData["errMsg"] = e.Message;
+                return new HttpResponseData(responseData);
+            }
         }
 
         public HttpResponseData GetOrderItemsByOrderIdAndProductId(string orderId, string productId)

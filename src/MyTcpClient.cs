@@ -108,7 +108,8 @@ namespace lanrinia
         {
             try
             {
-                if (!dataStream.DataAvailable)
+                // Every read is handled and followed by the next one, whether or not more data is
+                // already waiting.
                 {
                     int readLength = dataStream.EndRead(result);
                     List<byte> lstTemp = new List<byte>();

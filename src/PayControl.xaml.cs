@@ -156,8 +156,8 @@ decimal mproductPrice=decimal.Parse(d["productPrice"].ToString());
 productPrice+=mproductPrice;
 decimal mtotalCount=decimal.Parse(d["totalCount"].ToString());
 totalCount+=mtotalCount;
-decimal mdiscountmoney=decimal.Parse(d["discountMoney"].ToString());
-discountmoney+=mdiscountmoney;
+// An order without a discount has no discountMoney.
+decimal mdiscountmoney=decimal.Parse((d["discountMoney"]??0).ToString());
 discountmoney+=mdiscountmoney;
 }
 this.txtTotalAmount.Text=productPrice+"";
@@ -233,6 +233,8 @@ molingPostistion=10;
 public void RefreshSummary(){
 if(App.mainPage==null)return;
 if((App.mainPage is SwitchPage)||(App.mainPage is PutAccountPage)){return;}
+// In union checkout the panel shows the joined tables' total.
+if(R.isUnionPay&&App.mainPage is TablePage){RefreshUnionPaySummary();return;}
 decimal totalPrice=0;
 decimal productPrice=0;
 decimal discountRate=1;

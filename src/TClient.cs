@@ -76,8 +76,7 @@ namespace lanrinia
 
 
 
-                // 如果流中没有可读取的数据 就表示本次数据读取完毕了。
-                if (!networkstream.DataAvailable)
+                // 每次读到数据都刷新并继续读取，流中是否还有数据都一样
                 {
 
                     // unicode 转换出来的字符显示为汉字 不支持。 GB2312

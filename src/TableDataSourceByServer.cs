@@ -69,6 +69,10 @@ namespace lanrinia
             content["content"] = obj.ToString();
 
             var r = Common.HttpTaskService.postDataSync(RT.start_order_url, content, HttpVerb.POST);
+            if (r.code == System.Net.HttpStatusCode.BadRequest)
+            {
+                throw new UserOperationException((string)r.result["errMsg"]);
+            }
             return Common.BeanUtils.Json2Dic(r.result);
         }
 

@@ -51,7 +51,8 @@ namespace lanrinia
             txtName.Text = (string)drv["name"];
             string needMake = drv["isNeedMake"].ToString();
             bool isNeedMake = false;
-            if (needMake == "是")
+            // The grid gives the product's flag as "True"/"False"; only the table page has a make status.
+            if (needMake == bool.TrueString && mp is TablePage)
             {
                 isNeedMake = true;
             }

@@ -158,7 +158,15 @@ namespace lanrinia
             try
             {
                 //设置订单信息
-                setOrderInfo();              
+                if (!R.isUnionPay)
+                {
+                    setOrderInfo();
+                }
+                else
+                {
+                    // Union checkout: every joined order already holds its own amounts (RefreshUnionOrderInfo).
+                    R.orderInfo = BaseDAO.getById(BaseDAO.ORDER_INFO, R.orderInfo["_id"] as string);
+                }
 
                 TablePayControl tpc = tablePayControl;
                 int payType = tpc.ctlPay.currentPayType;//获取支付类型
@@ -223,6 +231,26 @@ namespace lanrinia
                 // next call sets it to null.
                 PrinterManager.printTicket(R.orderInfo["_id"] as string);
 
+                //联台结账：其他联台桌台的订单同样结账
+                if (R.isUnionPay)
+                {
+                    foreach (TableCellControl tcl in R.unionTableCellSet)
+                    {
+                        Dictionary<string, object> unionOrderInfo = BaseDAO.getById(BaseDAO.ORDER_INFO, ((DataRow)tcl.Tag)["orderId"].ToString());
+                        if (unionOrderInfo["_id"].Equals(R.orderInfo["_id"]))
+                        {
+                            continue;
+                        }
+                        unionOrderInfo["status"] = OrderStatus.ORDER_TYPE_END;
+                        unionOrderInfo["uploadStatus"] = R.orderInfo["uploadStatus"];
+                        unionOrderInfo["seqNo"] = BaseDAO.getSeqNo((string)R.offlineSession["_id"]);
+                        unionOrderInfo["isPaying"] = 0;
+                        BaseDAO.update(BaseDAO.ORDER_INFO, unionOrderInfo);
+                        PrinterManager.printTicket(unionOrderInfo["_id"] as string);
+                    }
+                    btnCancelUnion_Click(null, null);
+                }
+
                 resetStatus();
 
                 //隐藏支付面板
@@ -272,6 +300,13 @@ namespace lanrinia
                 R.orderInfo = orderInfoParam;
             }
 
+            // In union checkout every joined table's order is recalculated on its own.
+            if (R.isUnionPay && tableOrderParam == null)
+            {
+                RefreshUnionOrderInfo();
+                return;
+            }
+
             // Recomputes one order from its table order items. Each order item's count becomes the
             // sum of its table order item counts, and its price is recalculated from the member
             // discount. Order items with no table order item left are deleted here. That is how a
@@ -298,7 +333,7 @@ namespace lanrinia
                 }
                 count = count + decimal.Parse(oiDic["count"].ToString());
                 itemMap[productId] = count;
-                totalCount = totalCount + count;
+                totalCount = totalCount + decimal.Parse(oiDic["count"].ToString());
             }
             List<Dictionary<string, object>> orderInfoItemList = dataSource.getOrderItemList(R.orderInfo["_id"] as string);
            
@@ -757,7 +792,7 @@ namespace lanrinia
             }
 
             tableOrderItem["makeStatus"] = (int)ms;
-            BaseDAO.update(BaseDAO.TABLE_ORDER_ITEM, tableOrderItem);
+            dataSource.saveTableOrderItem(tableOrderItem);
 
             string drvId = drv["_id"].ToString();
 
@@ -1229,6 +1264,12 @@ namespace lanrinia
 
         private void cancelItemMakeStatus()
         {
+            //关台后桌台的菜品都标为已取消
+            foreach (Dictionary<string, object> tableOrderItem in dataSource.getValidTableOrderItemList(tableOrder["_id"] as string))
+            {
+                tableOrderItem["makeStatus"] = (int)MakeStatus.已取消;
+                dataSource.saveTableOrderItem(tableOrderItem);
+            }
         }
 
         /*开台并进入结算界面*/
@@ -1365,6 +1406,11 @@ namespace lanrinia
          */ 
         private void btnGoUnionPay_Click(object sender, RoutedEventArgs e)
         {
+            // Like 结账, union checkout happens on the server terminal only.
+            if (R.isClient)
+            {
+                return;
+            }
             App.showToast("请选择您要联台结账的桌台");
             toUnionPayMode();
         }
@@ -1448,7 +1494,7 @@ namespace lanrinia
          */ 
         private void btnConfirmUnion_Click(object sender, RoutedEventArgs e)
         {
-        
+            RefreshUnionOrderInfo();
             showDialog(tablePayControl);
         }
 
@@ -1462,6 +1508,9 @@ namespace lanrinia
             // so the screen keeps showing the selected table.
             Dictionary<string, object> myOrderInfo=R.orderInfo;
             Dictionary<string, object> myTableOrder=tableOrder;
+            DataTable myDt = dt;
+            // The pay panel sums one table at a time here, not the union (see PayControl.RefreshSummary).
+            R.isUnionPay = false;
             foreach (TableCellControl tcl in R.unionTableCellSet)
             {
                 
@@ -1473,7 +1522,9 @@ namespace lanrinia
                 Dictionary<string, object> tableOrderInfo = BaseDAO.getById(BaseDAO.TABLE_ORDER, tableOrderId);
                 // RefreshSummary has to run before each recalculation, because
                 // setOrderItemCountAndDiscount ends in setOrderInfo, and setOrderInfo reads its
-                // totals from the pay panel's text boxes.
+                // totals from the pay panel's text boxes. The panel sums the dishes in dt, so dt
+                // holds this table's dishes meanwhile.
+                dt = dataSource.getOrderItems(tableOrderId, tableInfoId);
                 RefreshSummary();
                 // Passing both records makes the recalculation write to this table's order, not to
                 // the selected one.
@@ -1481,6 +1532,10 @@ namespace lanrinia
             }
             tableOrder = myTableOrder;
             R.orderInfo = myOrderInfo;
+            dt = myDt;
+            R.isUnionPay = true;
+            //支付面板显示联台合计
+            tablePayControl.ctlPay.RefreshUnionPaySummary();
         }
 
         /*
