@@ -21,7 +21,9 @@ namespace lanrinia
         {
             if (R.isClient)
             {
-                HttpTaskService.postData(RT.login_url, new JObject { { "phone", mobile }, { "pwd", password } }, HttpVerb.POST, resp =>
+                // the LAN API takes its body as {"content":"<json>"}
+                JObject login = new JObject { { "phone", mobile }, { "pwd", password } };
+                HttpTaskService.postData(RT.login_url, new JObject { { "content", login.ToString() } }, HttpVerb.POST, resp =>
                 {
                     if (resp.result == null || !(bool)resp.result["success"])
                     {

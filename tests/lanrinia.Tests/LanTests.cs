@@ -95,5 +95,45 @@ namespace lanrinia.Tests
             UserOperationException ex = Assert.Throws<UserOperationException>(() => terminal.startOrder(tableInfoId));
             Assert.Equal("此桌台已占用", ex.Message);
         }
+
+        [Fact]
+        public void TerminalSignsInAtTheCashier()
+        {
+            Dictionary<string, object> cashier = new Dictionary<string, object> { { "name", "李收银" }, { "mobile", "13700000009" },
+                { "password", MyEncrypt.EncryptToSHA1("111111") } };
+            BaseDAO.insert(BaseDAO.USER, cashier);
+            R.user = cashier;
+            LoginService.StartSession();
+            string sessionId = (string)R.offlineSession["_id"];
+            R.isClient = true;
+            try
+            {
+                R.user = null;
+                RT.token = null;
+                Assert.Null(terminalLogin("13700000009", "111111"));
+                Assert.NotNull(RT.token);
+                Assert.Equal(cashier["_id"], R.user["_id"]);
+                Assert.Equal(sessionId, R.offlineSession["_id"]);
+
+                Assert.Equal("用户名或密码错误", terminalLogin("13700000009", "wrong"));
+                // the cashier has not signed in yet
+                R.offlineSession = null;
+                Assert.Equal("服务器收银机必须先登录后桌台终端才可以使用", terminalLogin("13700000009", "111111"));
+            }
+            finally
+            {
+                R.isClient = false;
+            }
+        }
+
+        // null when signed in, else the error callback's message
+        private static string terminalLogin(string mobile, string password)
+        {
+            string msg = null;
+            System.Threading.ManualResetEvent done = new System.Threading.ManualResetEvent(false);
+            new LoginService().doLogin(mobile, password, r => done.Set(), (c, m) => { msg = m; done.Set(); });
+            Assert.True(done.WaitOne(15000));
+            return msg;
+        }
     }
 }
