@@ -54,11 +54,12 @@ namespace lanrinia
         }
 
         /// <summary>
-        /// Pulls the changes of every cloud table, one after the other, while signed in online.
+        /// Pulls the changes of every cloud table, one after the other, while signed in online once the first
+        /// download (InitDataWin) is done.
         /// </summary>
         public static void SyncData()
         {
-            if (R.networkType != R.NETWORK_TYPE_ONLINE || R.loginType != R.LOGIN_TYPE_ONLINE)
+            if (R.networkType != R.NETWORK_TYPE_ONLINE || R.loginType != R.LOGIN_TYPE_ONLINE || R.RegisterInfo == null || !true.Equals(R.RegisterInfo["isSyncDone"]))
                 return;
             if (syncServices == null)
             {

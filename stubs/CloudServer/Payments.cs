@@ -40,8 +40,11 @@ namespace CloudServer
                     complete(payment);
                     return true;
                 }
-                catch (ApiException)
+                catch (ApiException e)
                 {
+                    // the booking is refused: the payment fails and the cashier's poll hears why
+                    payment["status"] = "FAILED";
+                    payment["errMsg"] = e.Message;
                     return false;
                 }
             }
@@ -251,7 +254,8 @@ namespace CloudServer
                 ["kind"] = kind,
                 ["status"] = "NEW",
                 ["payType"] = payType,
-                ["totalFee"] = decimal.Round(dec(body["totalFee"], "金额"), 2),
+                // a scan-code sale sends the whole order: its amount due is payMoney
+                ["totalFee"] = decimal.Round(dec(body["totalFee"] ?? body["payMoney"], "金额"), 2),
                 ["memberId"] = memberId,
                 ["createTime"] = now()
             };
@@ -279,6 +283,8 @@ namespace CloudServer
             JObject payment;
             if (!payments.TryGetValue(payId, out payment))
                 throw bad("支付单不存在");
+            if ((string)payment["status"] == "FAILED")
+                throw bad((string)payment["errMsg"]);
             JObject result = payment["log"] != null ? (JObject)payment["log"].DeepClone() : new JObject();
             result["isSuccess"] = (string)payment["status"] == "PAID";
             result["payId"] = payId;

@@ -229,7 +229,8 @@ namespace CloudServer
             JObject info = (JObject)user.DeepClone();
             info.Remove("password");
             JObject seller = store.get("Seller", (string)user["sellerId"]);
-            info["seller"] = seller == null ? null : new JObject { ["_id"] = seller["_id"], ["name"] = seller["name"] };
+            if (seller != null)
+                info["seller"] = new JObject { ["_id"] = seller["_id"], ["name"] = seller["name"] };
             info["$$storeList"] = new JArray(((string)user["__storeList"] ?? "").Split(',').Select(id => store.get("Store", id)).Where(s => s != null)
                 .Select(s => new JObject { ["_id"] = s["_id"], ["name"] = s["name"], ["canUse"] = isTrue(s["canUse"]) }));
             return info;
@@ -269,8 +270,6 @@ namespace CloudServer
                 throw bad("门店不存在或已停用");
             if (!("," + (string)user["__storeList"] + ",").Contains("," + storeId + ","))
                 throw new ApiException(403, "无权操作该门店");
-            if (store.getRecord("Device", deviceId) == null)
-                throw bad("设备未注册");
             JObject old = store.records("Pos").Values.FirstOrDefault(r => (string)r["deviceId"] == deviceId);
             JObject pos = new JObject
             {

@@ -22,7 +22,8 @@ namespace CloudServer
     /// </summary>
     public class Store
     {
-        private long counter;
+        // seconds since 2020, so the versions keep rising when the stand-in starts again
+        private long counter = (long)(DateTime.UtcNow - new DateTime(2020, 1, 1)).TotalSeconds;
         public Dictionary<string, Table> tables = new Dictionary<string, Table>();
         private Dictionary<string, Dictionary<string, JObject>> recordLists = new Dictionary<string, Dictionary<string, JObject>>();
 

@@ -110,8 +110,9 @@ namespace lanrinia.Tests
         [Fact]
         public void ScanCodePaymentStaysPendingUntilPaid()
         {
-            var order = new Dictionary<string, object> { { "_id", Guid.NewGuid().ToString("N") }, { "type", R.ORDER_TYPE_PRODUCT },
-                { "payType", "10" }, { "clientType", "ScanCode" }, { "totalFee", 12.5m }, { "memberId", "-1" }, { "authCode", "134567890123456789" } };
+            // as OnlinePayControl sends a sale: the order itself, its amount due in payMoney
+            var order = new Dictionary<string, object> { { "_id", Guid.NewGuid().ToString("N") }, { "payMoney", 12.5m }, { "type", R.ORDER_TYPE_PRODUCT },
+                { "payType", "10" }, { "clientType", "ScanCode" }, { "memberId", "-1" }, { "authCode", "134567890123456789" } };
             Response first = pay(order);
             Assert.Equal(HttpStatusCode.OK, first.code);
             Assert.False((bool)first.result["isSuccess"]);
