@@ -12,8 +12,13 @@ namespace Common
             return ConfigurationManager.AppSettings[key];
         }
 
+        /// <summary>
+        /// Saves the setting in the program's config file, which is written only when the value changes.
+        /// </summary>
         public static void Set(string key, string value)
         {
+            if (Get(key) == value)
+                return;
             Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
             if (config.AppSettings.Settings[key] == null)
                 config.AppSettings.Settings.Add(key, value);

@@ -33,6 +33,14 @@ namespace lanrinia
             App.showToast("保存成功");
         }
 
+        /// <summary>
+        /// Called by MainPage when its backdrop is clicked.
+        /// </summary>
+        public void closePage()
+        {
+            App.hidePopWin();
+        }
+
         private void btnClose_Click(object sender, RoutedEventArgs e)
         {
             App.hidePopWin();

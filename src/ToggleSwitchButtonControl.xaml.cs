@@ -34,8 +34,10 @@ namespace lanrinia
             }
         }
 
-        private void UserControl_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        private void UserControl_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
+            // handled here, so the pop-up's backdrop under it does not close the pop-up
+            e.Handled = true;
             IsChecked = !IsChecked;
             if (IsChecked)
             {
