@@ -11,26 +11,24 @@ namespace Common
     /// </summary>
     public static class HttpTaskService
     {
-        private const int timeout = 15000;
-
         public static void getData(string url, Action<Response> onSuccess, Action<HttpStatusCode, string> onError)
         {
-            ThreadPool.QueueUserWorkItem(o => answer(RestClient.send(url, HttpVerb.GET, null, timeout), onSuccess, onError));
+            ThreadPool.QueueUserWorkItem(o => answer(getDataSync(url), onSuccess, onError));
         }
 
         public static void postData(string url, JObject body, HttpVerb verb, Action<Response> onSuccess, Action<HttpStatusCode, string> onError)
         {
-            ThreadPool.QueueUserWorkItem(o => answer(RestClient.send(url, verb, body, timeout), onSuccess, onError));
+            ThreadPool.QueueUserWorkItem(o => answer(postDataSync(url, body, verb), onSuccess, onError));
         }
 
         public static Response getDataSync(string url)
         {
-            return RestClient.send(url, HttpVerb.GET, null, timeout);
+            return RestClient.send(url, HttpVerb.GET, null, RestClient.timeout);
         }
 
         public static Response postDataSync(string url, JObject body, HttpVerb verb)
         {
-            return RestClient.send(url, verb, body, timeout);
+            return RestClient.send(url, verb, body, RestClient.timeout);
         }
 
         private static void answer(Response resp, Action<Response> onSuccess, Action<HttpStatusCode, string> onError)

@@ -13,7 +13,7 @@ namespace Common
     public class RestClient
     {
         private static readonly CookieContainer cookies = new CookieContainer();
-        private const int timeout = 15000;
+        internal const int timeout = 15000;
 
         public string EndPoint { get; set; }
         public HttpVerb Method { get; set; }
