@@ -202,6 +202,7 @@ namespace lanrinia
                         rest.PostData["type"] = orderType;
                         rest.PostData["payType"] = payType.ToString();
                         rest.PostData["clientType"] = "ScanCode";
+                        rest.PostData["totalFee"] = Decimal.Parse(receivablePrice);
                         if (isTableOrder)
                         {
                             rest.PostData["orderStatus"] = 5;

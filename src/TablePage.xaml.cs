@@ -242,7 +242,8 @@ namespace lanrinia
                             continue;
                         }
                         unionOrderInfo["status"] = OrderStatus.ORDER_TYPE_END;
-                        unionOrderInfo["uploadStatus"] = R.orderInfo["uploadStatus"];
+                        // the payment sent only the current order to the cloud: the joined ones are uploaded later
+                        unionOrderInfo["uploadStatus"] = false;
                         unionOrderInfo["seqNo"] = BaseDAO.getSeqNo((string)R.offlineSession["_id"]);
                         unionOrderInfo["isPaying"] = 0;
                         BaseDAO.update(BaseDAO.ORDER_INFO, unionOrderInfo);
@@ -300,10 +301,10 @@ namespace lanrinia
                 R.orderInfo = orderInfoParam;
             }
 
-            // In union checkout every joined table's order is recalculated on its own.
+            // In union checkout 确认结账 has recalculated every joined order (RefreshUnionOrderInfo):
+            // a pay button keeps the amount the pay panel shows.
             if (R.isUnionPay && tableOrderParam == null)
             {
-                RefreshUnionOrderInfo();
                 return;
             }
 
