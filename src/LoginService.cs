@@ -19,7 +19,8 @@ namespace lanrinia
 
         public void doLogin(string mobile, string password, LoginSuccess onSuccess, LoginError onError)
         {
-            if (R.isClient)
+            // activation (no posId yet) always signs in at the cloud; an activated terminal signs in at the cashier
+            if (R.isClient && R.RegisterInfo != null && R.RegisterInfo.ContainsKey("posId") && R.RegisterInfo["posId"] != null)
             {
                 // the LAN API takes its body as {"content":"<json>"}
                 JObject login = new JObject { { "phone", mobile }, { "pwd", password } };
@@ -35,11 +36,16 @@ namespace lanrinia
                     RT.user["password"] = password;
                     R.user = RT.user;
                     R.offlineSession = BeanUtils.Json2Dic((JObject)resp.result["offlineSession"]);
+                    R.loginType = R.LOGIN_TYPE_ONLINE;
                     onSuccess?.Invoke(resp);
                 }, (code, msg) => onError?.Invoke(code, msg));
                 return;
             }
-            HttpTaskService.postData(R.login_url, new JObject { { "mobile", mobile }, { "password", password } }, HttpVerb.POST, resp =>
+            JObject body = new JObject { { "mobile", mobile }, { "password", password } };
+            // the merchant chosen at activation when the mobile belongs to several
+            if (R.RegisterInfo != null && R.RegisterInfo.ContainsKey("sellerId") && R.RegisterInfo["sellerId"] != null)
+                body["sellerId"] = (string)R.RegisterInfo["sellerId"];
+            HttpTaskService.postData(R.login_url, body, HttpVerb.POST, resp =>
             {
                 JObject user = (JObject)resp.result.DeepClone();
                 user.Remove("$$storeList");

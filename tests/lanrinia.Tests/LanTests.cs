@@ -51,7 +51,8 @@ namespace lanrinia.Tests
             Dictionary<string, object> area = new Dictionary<string, object> { { "name", "大厅" }, { "sortNo", 1 } };
             BaseDAO.insert(BaseDAO.AREA_INFO, area);
             areaId = (string)area["_id"];
-            Dictionary<string, object> table = new Dictionary<string, object> { { "name", "A1" }, { "areaInfoId", areaId }, { "sortNo", 1 } };
+            // a name that looks like a date, which must come back as text
+            Dictionary<string, object> table = new Dictionary<string, object> { { "name", "2026-12-13T18:00:00" }, { "areaInfoId", areaId }, { "sortNo", 1 } };
             BaseDAO.insert(BaseDAO.TABLE_INFO, table);
             return (string)table["_id"];
         }
@@ -69,6 +70,7 @@ namespace lanrinia.Tests
             Dictionary<string, object> orderInfo = terminal.startOrder(tableInfoId);
             DataRow tableRow = terminal.getTableInfo(areaId).Rows[0];
             Assert.Equal("2", tableRow["status"].ToString());
+            Assert.Equal("2026-12-13T18:00:00", tableRow["tableName"]);
             string tableOrderId = (string)tableRow["tableOrderId"];
 
             // 点菜, as TablePage.updateOrderItem saves a new dish
@@ -106,12 +108,15 @@ namespace lanrinia.Tests
             LoginService.StartSession();
             string sessionId = (string)R.offlineSession["_id"];
             R.isClient = true;
+            R.RegisterInfo = new Dictionary<string, object> { { "posId", "POS2" } };
             try
             {
                 R.user = null;
                 RT.token = null;
+                R.loginType = R.LOGIN_TYPE_OFFLINE;
                 Assert.Null(terminalLogin("13700000009", "111111"));
                 Assert.NotNull(RT.token);
+                Assert.Equal(R.LOGIN_TYPE_ONLINE, R.loginType);
                 Assert.Equal(cashier["_id"], R.user["_id"]);
                 Assert.Equal(sessionId, R.offlineSession["_id"]);
 
@@ -123,6 +128,7 @@ namespace lanrinia.Tests
             finally
             {
                 R.isClient = false;
+                R.RegisterInfo = null;
             }
         }
 
