@@ -15,7 +15,7 @@ namespace CloudServer
         private const int PAY_TYPE_POS = 5;
         private const int PAY_TYPE_GET_CASH = 6;
         private const int PAY_TYPE_GUAZHANG = 30;
-        /// <summary>Scan codes (Alipay, WeChat, Saobei WeChat/Alipay/QQ/JD): billing, paid only through MarkPaid.</summary>
+        /// <summary>Scan codes (Alipay, WeChat, Saobei WeChat/Alipay/QQ/JD): no payment provider here, so they are never paid.</summary>
         private static readonly int[] scanCodeTypes = { 4, 10, 13, 14, 15, 16 };
 
         /// <summary>payId → {payId, kind "order"/"pushCash", status NEW/WAITING/PAID, payType, totalFee, memberId, ...}.</summary>
@@ -23,43 +23,6 @@ namespace CloudServer
         /// <summary>"type:phone" → {code, expire}.</summary>
         private readonly Dictionary<string, JObject> smsCodes = new Dictionary<string, JObject>();
         private readonly Random random = new Random();
-
-        /// <summary>
-        /// The payment provider's confirmation, given only by a test: books a waiting scan-code payment.
-        /// False if the payId is not waiting or the booking is refused (e.g. the points are gone).
-        /// </summary>
-        public bool MarkPaid(string payId)
-        {
-            lock (store)
-            {
-                JObject payment;
-                if (payId == null || !payments.TryGetValue(payId, out payment) || (string)payment["status"] != "WAITING")
-                    return false;
-                try
-                {
-                    complete(payment);
-                    return true;
-                }
-                catch (ApiException e)
-                {
-                    // the booking is refused: the payment fails and the cashier's poll hears why
-                    payment["status"] = "FAILED";
-                    payment["errMsg"] = e.Message;
-                    return false;
-                }
-            }
-        }
-
-        public JObject getPayment(string payId)
-        {
-            lock (store) return payId != null && payments.ContainsKey(payId) ? (JObject)payments[payId].DeepClone() : null;
-        }
-
-        /// <summary>The last SMS code sent to the phone, or null.</summary>
-        public string getSmsCode(string phone)
-        {
-            lock (store) return smsCodes.Where(e => e.Key.EndsWith(":" + phone)).Select(e => (string)e.Value["code"]).LastOrDefault();
-        }
 
         private JObject getMemberAccount(string memberId)
         {
@@ -175,7 +138,7 @@ namespace CloudServer
 
         /// <summary>
         /// Pays an order. Member account (3) and credit (30) check the pay password (authCode) and the funds;
-        /// cash (6) and card (5) were taken at the till and come here to use points; scan codes wait for MarkPaid.
+        /// cash (6) and card (5) were taken at the till and come here to use points; scan codes stay "not paid yet".
         /// A request with payId asks for the state of that payment.
         /// </summary>
         private JObject payOrder(JObject body)
@@ -215,7 +178,7 @@ namespace CloudServer
             return poll((string)payment["payId"]);
         }
 
-        /// <summary>Tops up a member's balance: cash (6) and card (5) at once, scan codes after MarkPaid.</summary>
+        /// <summary>Tops up a member's balance: cash (6) and card (5) at once; scan codes stay "not paid yet".</summary>
         private JObject pushCash(HttpListenerContext ctx, JObject body)
         {
             if (str(body, "payId") != null)
@@ -254,14 +217,13 @@ namespace CloudServer
                 ["kind"] = kind,
                 ["status"] = "NEW",
                 ["payType"] = payType,
-                // a scan-code sale sends the whole order: its amount due is payMoney
-                ["totalFee"] = decimal.Round(dec(body["totalFee"] ?? body["payMoney"], "金额"), 2),
+                ["totalFee"] = decimal.Round(dec(body["totalFee"], "金额"), 2),
                 ["memberId"] = memberId,
                 ["createTime"] = now()
             };
         }
 
-        /// <summary>A scan-code payment waits for the provider (MarkPaid): the answer is "not paid yet".</summary>
+        /// <summary>A scan-code payment waits for a payment provider that the stand-in does not have: the answer stays "not paid yet".</summary>
         private JObject waitFor(JObject payment, JObject body)
         {
             if (string.IsNullOrEmpty(str(body, "authCode")))
@@ -283,8 +245,6 @@ namespace CloudServer
             JObject payment;
             if (!payments.TryGetValue(payId, out payment))
                 throw bad("支付单不存在");
-            if ((string)payment["status"] == "FAILED")
-                throw bad((string)payment["errMsg"]);
             JObject result = payment["log"] != null ? (JObject)payment["log"].DeepClone() : new JObject();
             result["isSuccess"] = (string)payment["status"] == "PAID";
             result["payId"] = payId;

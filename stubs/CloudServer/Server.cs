@@ -36,6 +36,9 @@ namespace CloudServer
         private Thread thread;
         /// <summary>Login cookie "_session" → user id.</summary>
         private readonly Dictionary<string, string> sessions = new Dictionary<string, string>();
+        /// <summary>The tables the program downloads and syncs (InitDataWin, LoginWin, SyncManager).</summary>
+        private static readonly HashSet<string> synced = new HashSet<string> { "account/User", "order/ProductType", "order/ProductInfo",
+            "order/Member", "order/MemberLevel", "order/AreaInfo", "order/TableInfo", "order/TagInfo", "order/TagInfoLink" };
 
         /// <summary>The seed defaults to seed.json beside the assembly.</summary>
         public Server(string prefix, string seedPath = null)
@@ -58,36 +61,10 @@ namespace CloudServer
             thread?.Join(2000);
         }
 
-        /// <summary>A copy of an entity of a synced table ("Member", "MemberAccount", "PickupOrder", ...), or null.</summary>
-        public JObject getEntity(string table, string id)
-        {
-            lock (store) return (JObject)store.get(table, id)?.DeepClone();
-        }
-
-        public long getVersion(string table)
-        {
-            lock (store) return store.tables.ContainsKey(table) ? store.tables[table].version : 0;
-        }
-
         /// <summary>A copy of a record: uploads by entityName, and the server's own "OrderInfo" (paid online), "MemberCashLog", "Device", "Pos".</summary>
         public JObject getUpload(string entityName, string entityId)
         {
             lock (store) return (JObject)store.getRecord(entityName, entityId)?.DeepClone();
-        }
-
-        public List<JObject> getUploads(string entityName)
-        {
-            lock (store) return store.records(entityName).Values.Select(r => (JObject)r.DeepClone()).ToList();
-        }
-
-        public decimal getBalance(string memberId)
-        {
-            lock (store) return (decimal)store.get("MemberAccount", memberId)["cashCount"];
-        }
-
-        public int getScore(string memberId)
-        {
-            lock (store) return (int)store.get("MemberAccount", memberId)["scoreCount"];
         }
 
         private void loop()
@@ -178,7 +155,7 @@ namespace CloudServer
                 if (p[1] == "member" && p[3] == "account")
                     return getMemberAccount(p[2]);
                 Table t;
-                if (!store.tables.TryGetValue(p[2], out t) || t.module != p[1])
+                if (!synced.Contains(p[1] + "/" + p[2]) || !store.tables.TryGetValue(p[2], out t))
                     throw new ApiException(404, "数据表不存在");
                 if (p[3] == "version")
                     return new JObject { ["version"] = t.version };
@@ -196,7 +173,9 @@ namespace CloudServer
             string hash = sha1(str(body, "password") ?? "");
             if (string.IsNullOrEmpty(mobile) || string.IsNullOrEmpty(str(body, "password")))
                 throw bad("请输入手机号码和密码");
-            JObject user = store.find("User", u => (string)u["mobile"] == mobile && (string)u["password"] == hash).FirstOrDefault();
+            string sellerId = str(body, "sellerId");
+            JObject user = store.find("User", u => (string)u["mobile"] == mobile && (string)u["password"] == hash
+                && (sellerId == null || (string)u["sellerId"] == sellerId)).FirstOrDefault();
             if (user == null)
                 throw bad("用户名或密码错误！");
             if (!isTrue(user["canUse"]))

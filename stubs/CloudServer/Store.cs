@@ -10,7 +10,6 @@ namespace CloudServer
     /// <summary>A synced table: entities by id, each with the version of its last change.</summary>
     public class Table
     {
-        public string module;
         public long version;
         public Dictionary<string, JObject> items = new Dictionary<string, JObject>();
         public Dictionary<string, long> versions = new Dictionary<string, long>();
@@ -35,7 +34,7 @@ namespace CloudServer
             {
                 foreach (JProperty table in ((JObject)module.Value).Properties())
                 {
-                    tables[table.Name] = new Table { module = module.Name };
+                    tables[table.Name] = new Table();
                     foreach (JObject entity in (JArray)table.Value)
                     {
                         put(table.Name, entity);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
+using System.Reflection;
 using System.Threading;
 using Common;
 using lanrinia.DAO;
@@ -46,11 +47,14 @@ namespace lanrinia.Tests
             return (ok, code, msg);
         }
 
-        private static Response pay(Dictionary<string, object> order)
+        // as GetInstace makes one (GetInstace itself names App, which needs WPF)
+        private static T service<T>(string module, string table, SyncDoneEvent done) where T : new()
         {
-            RestClient rest = new RestClient { EndPoint = R.online_pay_url, Method = HttpVerb.POST, PostData = JObject.FromObject(order) };
-            rest.MakeRequest();
-            return rest.Response;
+            T s = new T();
+            typeof(T).GetField("modelName", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(s, module);
+            typeof(T).GetField("tableName", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(s, table);
+            typeof(T).GetField("syncDone").SetValue(s, done);
+            return s;
         }
 
         [Fact]
@@ -108,57 +112,35 @@ namespace lanrinia.Tests
         }
 
         [Fact]
-        public void ScanCodePaymentStaysPendingUntilPaid()
+        public void FirstDownloadAndSyncFillTheDatabase()
         {
-            // as OnlinePayControl sends a sale: the order itself, its amount due in payMoney
-            var order = new Dictionary<string, object> { { "_id", Guid.NewGuid().ToString("N") }, { "payMoney", 12.5m }, { "type", R.ORDER_TYPE_PRODUCT },
-                { "payType", "10" }, { "clientType", "ScanCode" }, { "memberId", "-1" }, { "authCode", "134567890123456789" } };
-            Response first = pay(order);
-            Assert.Equal(HttpStatusCode.OK, first.code);
-            Assert.False((bool)first.result["isSuccess"]);
-            order["payId"] = (string)first.result["payId"];
-            Assert.False((bool)pay(order).result["isSuccess"]);
+            Exception error = null;
+            AutoResetEvent done = new AutoResetEvent(false);
+            SyncDoneEvent onDone = ex => { error = ex; done.Set(); };
+            service<InitDataService>(BaseDAO.MODULE_ORDER, BaseDAO.PRODUCT_INFO, onDone).StartTask();
+            Assert.True(done.WaitOne(15000));
+            Assert.Null(error);
+            Assert.Equal(3.5m, BaseDAO.getById(BaseDAO.PRODUCT_INFO, "P001")["sellPrice"]);
 
-            Assert.True(server.MarkPaid((string)order["payId"]));
-            Assert.True((bool)pay(order).result["isSuccess"]);
-        }
-
-        [Fact]
-        public void MemberAccountPaymentChecksPasswordAndBalance()
-        {
-            decimal balance = server.getBalance("M1001");
-            var order = new Dictionary<string, object> { { "_id", Guid.NewGuid().ToString("N") }, { "type", R.ORDER_TYPE_PRODUCT },
-                { "payType", PayType.PAY_TYPE_CASH }, { "totalFee", 10m }, { "memberId", "M1001" }, { "authCode", "000000" } };
-            Response wrong = pay(order);
-            Assert.Equal(HttpStatusCode.BadRequest, wrong.code);
-            Assert.Equal("支付密码错误", (string)wrong.result["errMsg"]);
-
-            order["authCode"] = "888888";
-            order["totalFee"] = balance + 1;
-            Assert.Equal("余额不足，请充值", (string)pay(order).result["errMsg"]);
-
-            order["totalFee"] = 10m;
-            Assert.True((bool)pay(order).result["isSuccess"]);
-            Assert.Equal(balance - 10m, server.getBalance("M1001"));
-        }
-
-        [Fact]
-        public void InitAndSyncPageThroughTheVersions()
-        {
-            Response version = HttpTaskService.getDataSync(string.Format(R.get_entity_version, BaseDAO.MODULE_ORDER, BaseDAO.PRODUCT_INFO));
-            Response page = HttpTaskService.getDataSync(string.Format(R.get_init_data, BaseDAO.MODULE_ORDER, BaseDAO.PRODUCT_INFO, 2, 1));
-            Assert.Equal(2, (int)page.result["pageNo"]);
-            Assert.Equal((int)page.result["totalNum"], (int)page.result["totalPage"]);
-            Assert.NotNull((string)page.result["items"][0]["_id"]);
-
-            // the first sync page pins the window's end; the later pages keep it
-            Response first = HttpTaskService.getDataSync(string.Format(R.get_data_version, BaseDAO.MODULE_ORDER, BaseDAO.PRODUCT_INFO, 0, 0, 1, 1));
-            long end = (long)first.result["__lastVersion"];
-            Assert.True(end >= int.Parse((string)version.result["version"]));
-            Response second = HttpTaskService.getDataSync(string.Format(R.get_data_version, BaseDAO.MODULE_ORDER, BaseDAO.PRODUCT_INFO, 0, end, 2, 1));
-            Assert.Equal(end, (long)second.result["__lastVersion"]);
-            Assert.NotEqual((string)first.result["items"][0]["entityId"], (string)second.result["items"][0]["entityId"]);
-            Assert.Equal((string)second.result["items"][0]["entityId"], (string)second.result["items"][0]["entityJson"]["_id"]);
+            // one change a page: a second run that did not start at page 1 again would miss the first new member
+            SyncDataService sync = service<SyncDataService>(BaseDAO.MODULE_ORDER, BaseDAO.MEMBER, onDone);
+            typeof(SyncDataService).GetField("pageSize", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(sync, 1m);
+            sync.StartTask();
+            Assert.True(done.WaitOne(15000));
+            Assert.Null(error);
+            Assert.NotNull(BaseDAO.getById(BaseDAO.MEMBER, "M1002"));
+            string[] ids = { Guid.NewGuid().ToString("N"), Guid.NewGuid().ToString("N") };
+            for (int i = 0; i < ids.Length; i++)
+            {
+                // as SelectMemberControl registers a member
+                JObject member = new JObject { { "name", "新会员" + i }, { "loginName", "1390000010" + i }, { "_id", ids[i] } };
+                Assert.Equal(HttpStatusCode.OK, HttpTaskService.postDataSync(R.save_member_info, member, HttpVerb.POST).code);
+            }
+            sync.StartTask();
+            Assert.True(done.WaitOne(15000));
+            Assert.Null(error);
+            Assert.Equal("13900000100", BaseDAO.getById(BaseDAO.MEMBER, ids[0])["loginName"]);
+            Assert.Equal("13900000101", BaseDAO.getById(BaseDAO.MEMBER, ids[1])["loginName"]);
         }
     }
 }

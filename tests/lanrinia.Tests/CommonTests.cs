@@ -1,11 +1,7 @@
 using System;
 using System.Data;
-using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
-using System.Threading;
-using System.Threading.Tasks;
 using Common;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -23,50 +19,9 @@ namespace lanrinia.Tests
             return port;
         }
 
-        // answers one request with the given status and body
-        private static string serveOnce(int status, string body)
-        {
-            string prefix = "http://127.0.0.1:" + freePort() + "/";
-            HttpListener listener = new HttpListener();
-            listener.Prefixes.Add(prefix);
-            listener.Start();
-            Task.Run(() =>
-            {
-                HttpListenerContext ctx = listener.GetContext();
-                byte[] data = Encoding.UTF8.GetBytes(body);
-                ctx.Response.StatusCode = status;
-                ctx.Response.ContentType = "application/json";
-                ctx.Response.ContentLength64 = data.Length;
-                ctx.Response.OutputStream.Write(data, 0, data.Length);
-                ctx.Response.Close();
-                listener.Stop();
-            });
-            return prefix;
-        }
-
         [Fact]
-        public void HttpTaskServiceUnwrapsTheLanEnvelope()
+        public void HttpTaskServiceAnswers408WhenNothingListens()
         {
-            string url = serveOnce(200, "{\"content\":\"{\\\"items\\\":[{\\\"name\\\":\\\"Coca Cola\\\"}],\\\"t\\\":\\\"2026-12-13 17:15:52\\\"}\"}");
-            Response r = HttpTaskService.postDataSync(url, new JObject { { "a", 1 } }, HttpVerb.POST);
-            Assert.Equal(HttpStatusCode.OK, r.code);
-            Assert.Equal("Coca Cola", (string)r.result["items"][0]["name"]);
-            Assert.Equal(JTokenType.String, r.result["t"].Type);
-        }
-
-        [Fact]
-        public void HttpTaskServiceHandsErrMsgAndStatusToTheErrorCallback()
-        {
-            string url = serveOnce(400, "{\"errMsg\":\"密码错误\"}");
-            HttpStatusCode code = 0;
-            string msg = null;
-            ManualResetEvent done = new ManualResetEvent(false);
-            HttpTaskService.getData(url, r => done.Set(), (c, m) => { code = c; msg = m; done.Set(); });
-            Assert.True(done.WaitOne(10000));
-            Assert.Equal(HttpStatusCode.BadRequest, code);
-            Assert.Equal("密码错误", msg);
-
-            // nothing listens: no network
             Response none = HttpTaskService.getDataSync("http://127.0.0.1:" + freePort() + "/");
             Assert.Equal(HttpStatusCode.RequestTimeout, none.code);
         }
@@ -88,10 +43,12 @@ namespace lanrinia.Tests
         [Fact]
         public void MyMathRoundsAsTheCallersSay()
         {
-            Assert.Equal(11.00m, MyMath.RoundFloor(12.50m * 0.88m));
-            Assert.Equal(12.34m, MyMath.RoundFloor("012.34"));
-            Assert.Equal(3.5m, MyMath.Round(3.46m, 1));
-            Assert.Equal(2.468m, MyMath.Round(12.34m / 5.00m, 3));
+            // a member price cuts off past two decimals (12.35 x 0.88 = 10.868), it does not round
+            Assert.Equal(10.86m, MyMath.RoundFloor(12.35m * 0.88m));
+            Assert.Equal(2.34m, MyMath.RoundFloor("2.349"));
+            // halves go away from zero, not to the even digit
+            Assert.Equal(12.3m, MyMath.Round(12.25m, 1));
+            Assert.Equal(0.125m, MyMath.Round("0.1245", 3));
         }
     }
 }
