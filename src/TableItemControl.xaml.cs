@@ -66,7 +66,8 @@ namespace lanrinia
             if (mp is TablePage)
                 txtStatus.Text = drv["makeStatus"].ToString();
             txtCount.Text = drv["count"].ToString();
-            setStatusColor();
+            if (mp is TablePage)
+                setStatusColor();
 
             //产品口味设置
             string productId = drv["_id"].ToString();
