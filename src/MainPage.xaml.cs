@@ -1003,7 +1003,7 @@ namespace lanrinia
                 }
                 // For PAY_TYPE_CASH the amount paid is taken off the member balance shown on
                 // screen.
-                if (payType == PayType.PAY_TYPE_CASH)
+                if ((int)newOrder["payType"] == PayType.PAY_TYPE_CASH)
                 {
                     newOrder["memberBalance"] = decimal.Parse(memberBalance) - decimal.Parse(pay);
                 }
