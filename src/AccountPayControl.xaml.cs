@@ -200,7 +200,7 @@ namespace lanrinia
                     {
                         btnDone.IsEnabled = true;
                         btnCancel.IsEnabled = true;
-                        SpeakerUtils.Speak("密码错误，请虫试");
+                        SpeakerUtils.Speak("密码错误，请重试");
                         App.showToast("密码错误，请重试!");
                         inputPwd.Focus();
                         inputPwd.SelectAll();

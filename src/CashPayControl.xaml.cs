@@ -193,7 +193,7 @@ namespace lanrinia
 									{
 										btnDone.IsEnabled = true;
 										btnCancel.IsEnabled = true;
-										SpeakerUtils.Speak("支付失败，请虫试");
+										SpeakerUtils.Speak("支付失败，请重试");
 										App.showToast("支付失败，请重试!");
 									}
 							}));
