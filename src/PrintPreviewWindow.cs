@@ -5,15 +5,10 @@ using System.Windows.Documents;
 namespace lanrinia
 {
     /// <summary>
-    /// 小票预览窗口，以及加载和填充小票模板的方法
+    /// 加载和填充小票模板的方法
     /// </summary>
-    public partial class PrintPreviewWindow : Window
+    public static class PrintPreviewWindow
     {
-        public PrintPreviewWindow()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Loads the FlowDocument compiled from the given pack path (e.g. "/Print/OrderDocument.xaml"),
         /// binds it to data and lets the renderer fill its named parts.
