@@ -166,6 +166,7 @@ namespace lanrinia
                 {
                     // Union checkout: every joined order already holds its own amounts (RefreshUnionOrderInfo).
                     R.orderInfo = BaseDAO.getById(BaseDAO.ORDER_INFO, R.orderInfo["_id"] as string);
+                    R.orderInfo["payType"] = tablePayControl.ctlPay.currentPayType;
                 }
 
                 TablePayControl tpc = tablePayControl;
@@ -242,6 +243,7 @@ namespace lanrinia
                             continue;
                         }
                         unionOrderInfo["status"] = OrderStatus.ORDER_TYPE_END;
+                        unionOrderInfo["payType"] = R.orderInfo["payType"];
                         // the payment sent only the current order to the cloud: the joined ones are uploaded later
                         unionOrderInfo["uploadStatus"] = false;
                         unionOrderInfo["seqNo"] = BaseDAO.getSeqNo((string)R.offlineSession["_id"]);
