@@ -279,7 +279,6 @@ namespace CloudServer
         {
             string memberId = (string)payment["memberId"];
             JObject account = store.get("MemberAccount", memberId);
-            checkFunds(payment, account);
             decimal fee = (decimal)payment["totalFee"];
             int payType = (int)payment["payType"];
             payments[(string)payment["payId"]] = payment;
