@@ -157,6 +157,8 @@ namespace lanrinia
         {   
             try
             {
+                // The account panel charges credit (挂账) under the balance button: that pay type is kept.
+                bool isCredit = Convert.ToInt32(R.orderInfo["payType"]) == PayType.PAY_TYPE_GUAZHANG;
                 //设置订单信息
                 if (!R.isUnionPay)
                 {
@@ -167,6 +169,10 @@ namespace lanrinia
                     // Union checkout: every joined order already holds its own amounts (RefreshUnionOrderInfo).
                     R.orderInfo = BaseDAO.getById(BaseDAO.ORDER_INFO, R.orderInfo["_id"] as string);
                     R.orderInfo["payType"] = tablePayControl.ctlPay.currentPayType;
+                }
+                if (isCredit)
+                {
+                    R.orderInfo["payType"] = PayType.PAY_TYPE_GUAZHANG;
                 }
 
                 TablePayControl tpc = tablePayControl;
