@@ -73,8 +73,13 @@ namespace lanrinia
                     {
                         SpeakerUtils.SpeakAsync("密码设置成功");
                         MsgBox.Show("密码设置成功", "提示", MessageIconType.SUCCESS, MessageButtonType.DONE);
-                        var myParent = (MainPage)Tag;
-                        myParent.ctlMember.isSetPwd = true;
+                        if (Tag is TablePage)
+                            ((TablePage)Tag).tablePayControl.ctlMember.isSetPwd = true;
+                        else
+                        {
+                            var myParent = (MainPage)Tag;
+                            myParent.ctlMember.isSetPwd = true;
+                        }
                         closePage();
                     }));
                 },
