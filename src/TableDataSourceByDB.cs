@@ -123,9 +123,9 @@ select ai.name as areaName,ti.name as tableName,ai._id as areaInfoId,ti._id as t
                                         from areaInfo ai inner join TableInfo ti on ai._id = ti.areaInfoId
                                         inner join TableOrder to1 on ti._id = to1.tableInfoId
                                         inner join OrderInfo oi on  to1.orderId = oi._id
-                                        inner join (select max(oi.createTime) as orderCreateTime from OrderInfo oi 
+                                        inner join (select to1.tableInfoId as tableInfoId, max(oi.createTime) as orderCreateTime from OrderInfo oi 
                                         inner join TableOrder to1 on oi._id = to1.orderId group by to1.tableInfoId ) as maxOrder
-                                        on maxOrder.orderCreateTime = oi.createTime
+                                        on maxOrder.orderCreateTime = oi.createTime and maxOrder.tableInfoId = ti._id
                                         union all
 select ai.name as areaName,ti.name as tableName,ai._id as areaInfoId,ti._id as tableInfoId,ti.sortNo as tNo,ai.sortNo as aNo
                                         ,oi.status,to1._id as tableOrderId,oi._id as orderId,oi.totalPrice as totalPrice,oi.cancelStatus as cancelStatus 
@@ -244,7 +244,7 @@ select ai.name as areaName,ti.name as tableName,ai._id as areaInfoId,ti._id as t
              }
              else
              {
-                 BaseDAO.update(BaseDAO.ORDER_INFO, orderInfo);
+                 BaseDAO.insert(BaseDAO.ORDER_INFO, orderInfo);
              }
         }
 

@@ -54,7 +54,7 @@ namespace lanrinia.DAO
                 }
                 catch (Exception) {
                     tran.Rollback();
-                    return seqNo;
+                    throw;
                 }
             }
         }
@@ -277,6 +277,11 @@ namespace lanrinia.DAO
                             {
                                 sb.Append(entry.Value).Append(",");
                             }
+                            else if (entry.Value is DateTime)
+                            {
+                                // the text form that SQLite parameters give a DateTime
+                                sb.Append("'").Append(SQLiteConvert.ToString((DateTime)entry.Value, SQLiteDateFormats.ISO8601, DateTimeKind.Unspecified, null)).Append("',");
+                            }
                             else
                             {
                                 sb.Append("null,");
@@ -352,6 +357,10 @@ namespace lanrinia.DAO
                     {
                         sb.Append(entry.Value).Append(",");
                     }
+                    else if (entry.Value.Type == JTokenType.Date)
+                    {
+                        sb.Append("'").Append(SQLiteConvert.ToString(entry.Value.ToObject<DateTime>(), SQLiteDateFormats.ISO8601, DateTimeKind.Unspecified, null)).Append("',");
+                    }
                     else
                     {
                         sb.Append("null,");
@@ -372,39 +381,6 @@ namespace lanrinia.DAO
             if (str.Contains("'"))
             {
                 str = str.Replace("'", "''");
-            }
-            if (str.Contains("/"))
-            {
-                str = str.Replace("'", "//");
-            }
-            if (str.Contains("["))
-            {
-                str = str.Replace("'", "/[");
-            }
-            if (str.Contains("]"))
-            {
-                str = str.Replace("'", "/]");
-            }
-
-            if (str.Contains("%"))
-            {
-                str = str.Replace("'", "/%");
-            }
-            if (str.Contains("&"))
-            {
-                str = str.Replace("'", "/&");
-            }
-            if (str.Contains("_"))
-            {
-                str = str.Replace("'", "/_");
-            }
-            if (str.Contains("("))
-            {
-                str = str.Replace("'", "/(");
-            }
-            if (str.Contains(")"))
-            {
-                str = str.Replace("'", "/)");
             }
             return str;
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using Common;
 using lanrinia.DAO;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace lanrinia.Tests
@@ -51,6 +52,29 @@ namespace lanrinia.Tests
             List<Dictionary<string, object>> list = BaseDAO.getListByWhere(BaseDAO.MESSAGE_BOARD, " creator = 'u1' ", " createTime desc ", "0,10");
             Assert.Contains(list, m => (string)m["_id"] == id);
             Assert.Null(list[0]["createTime"]);
+
+            // a table's order saved before it has an _id is stored
+            Dictionary<string, object> order = new Dictionary<string, object> { { "status", 2 } };
+            new TableDataSourceByDB().saveOrderInfo(order);
+            Assert.NotNull(BaseDAO.getById(BaseDAO.ORDER_INFO, (string)order["_id"]));
+
+            // the SQL made for the first download and the upload keeps quotes, slashes and dates
+            exec(BaseDAO.genInsertSql(BaseDAO.PRODUCT_INFO, new List<JObject> { JObject.Parse("{'_id':'" + id + "','name':\"Tom's A/B\",'lastSaleTime':'2026-01-02T03:04:05'}") })[0]);
+            Assert.Equal("Tom's A/B", BaseDAO.getById(BaseDAO.PRODUCT_INFO, id)["name"]);
+            Assert.Equal("2026-01-02 03:04:05", BaseDAO.getById(BaseDAO.PRODUCT_INFO, id)["lastSaleTime"]);
+            exec(BaseDAO.genUpdateSql(BaseDAO.PRODUCT_INFO, new Dictionary<string, object> { { "_id", id }, { "name", "Tom's (B)" }, { "lastSaleTime", new DateTime(2026, 1, 3, 4, 5, 6) } }));
+            Assert.Equal("Tom's (B)", BaseDAO.getById(BaseDAO.PRODUCT_INFO, id)["name"]);
+            Assert.Equal("2026-01-03 04:05:06", BaseDAO.getById(BaseDAO.PRODUCT_INFO, id)["lastSaleTime"]);
+        }
+
+        private static void exec(string sql)
+        {
+            using (var conn = SQLiteConn.GetInstance().CreateConn())
+            using (var cmd = conn.CreateCommand())
+            {
+                cmd.CommandText = sql;
+                cmd.ExecuteNonQuery();
+            }
         }
 
         [Fact]
