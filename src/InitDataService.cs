@@ -27,6 +27,8 @@ namespace lanrinia
 
         private string modelName;
         private string tableName;
+        private Dictionary<string, object> versionObj;
+        private int version;
         public static InitDataService GetInstace(string module, string entity, SyncDoneEvent sde = null, SyncProgressPostEvent syncProgressPost = null)
         {
             try
@@ -56,14 +58,16 @@ namespace lanrinia
                 string.Format(R.get_entity_version, modelName, tableName)
                 , (resp) =>
                 {
-                    var versionObj = BaseDAO.getOneByWhere(BaseDAO.DATA_TABLE_VERSION, "moduleName = '" + modelName + "' and tableName = '" + tableName + "'");
+                    versionObj = BaseDAO.getOneByWhere(BaseDAO.DATA_TABLE_VERSION, "moduleName = '" + modelName + "' and tableName = '" + tableName + "'");
                     if (versionObj == null)
                     {
                         versionObj = new Dictionary<string, object>();
                     }
                     versionObj["moduleName"] = modelName;
                     versionObj["tableName"] = tableName;
-                    versionObj["v"] = int.Parse(resp.result["version"].ToString());
+                    // the table is emptied below: its version stays 0 (a sync brings it whole) until every page is in
+                    version = int.Parse(resp.result["version"].ToString());
+                    versionObj["v"] = 0;
                     if (versionObj.ContainsKey("_id"))
                         BaseDAO.update(BaseDAO.DATA_TABLE_VERSION, versionObj);
                     else
@@ -114,6 +118,8 @@ namespace lanrinia
                             var lstItems = (JArray)resp.result["items"];
                             if (lstItems.Count == 0)
                             {
+                                versionObj["v"] = version;
+                                BaseDAO.update(BaseDAO.DATA_TABLE_VERSION, versionObj);
                                 IsRuning = false;
                                 syncDone(null);
                                 return;
@@ -177,6 +183,8 @@ namespace lanrinia
                             }
                             if (pageNo == totalPage || totalNum == 0)
                             {
+                                versionObj["v"] = version;
+                                BaseDAO.update(BaseDAO.DATA_TABLE_VERSION, versionObj);
                                 syncDone?.Invoke(null);
                                 IsRuning = false;
                                 return;

@@ -122,6 +122,24 @@ namespace lanrinia.Tests
             Assert.Null(error);
             Assert.Equal(3.5m, BaseDAO.getById(BaseDAO.PRODUCT_INFO, "P001")["sellPrice"]);
 
+            // a download that fails after the table is emptied leaves its version at 0: the next sync brings the products back
+            string initUrl = R.get_init_data;
+            R.get_init_data = "http://127.0.0.1:1/api/{0}/{1}/init?pageNo={2}&pageSize={3}";
+            try
+            {
+                service<InitDataService>(BaseDAO.MODULE_ORDER, BaseDAO.PRODUCT_INFO, onDone).StartTask();
+                Assert.True(done.WaitOne(15000));
+                Assert.NotNull(error);
+            }
+            finally
+            {
+                R.get_init_data = initUrl;
+            }
+            service<SyncDataService>(BaseDAO.MODULE_ORDER, BaseDAO.PRODUCT_INFO, onDone).StartTask();
+            Assert.True(done.WaitOne(15000));
+            Assert.Null(error);
+            Assert.Equal(3.5m, BaseDAO.getById(BaseDAO.PRODUCT_INFO, "P001")["sellPrice"]);
+
             // one change a page: a second run that did not start at page 1 again would miss the first new member
             SyncDataService sync = service<SyncDataService>(BaseDAO.MODULE_ORDER, BaseDAO.MEMBER, onDone);
             typeof(SyncDataService).GetField("pageSize", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(sync, 1m);
