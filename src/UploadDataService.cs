@@ -66,10 +66,6 @@ namespace lanrinia
                                 var orderInfoId = (string)needUploadData["_id"];
                                 needUploadData["orderStatus"] = needUploadData["status"];
                                 var orderStatus = (int)needUploadData["orderStatus"];
-                                if (orderStatus != 5)
-                                {
-                                    needUploadData["payMoney"] = 0;
-                                }
                                 data["entityName"] = BaseDAO.ORDER_INFO;
                                 data["entityId"] = orderInfoId;
                                 var orderItems = BaseDAO.getListByWhere(BaseDAO.ORDER_ITEM, " orderId = '" + orderInfoId + "'", null, null);
@@ -83,6 +79,11 @@ namespace lanrinia
                                     orderItems = reBuildItems(orderItems);
                                 }
                                 var json = JObject.FromObject(needUploadData);
+                                // only the upload shows no pay amount for an unpaid order: the row written back below keeps it
+                                if (orderStatus != 5)
+                                {
+                                    json["payMoney"] = 0;
+                                }
                                 json["orderItems"] = JArray.FromObject(orderItems);
                                 data["entityJSON"] = json;
 
@@ -112,9 +113,10 @@ namespace lanrinia
                     }
                     myTrans.Commit();
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     myTrans.Rollback();
+                    throw;
                 }
             }
         }
@@ -167,9 +169,8 @@ namespace lanrinia
                 }
                 else
                 {
-                    //  直接放到 集合中去
-                    var productId = (string)orderItem["productId"];
-                    tempSamePlu[productId] = orderItem;
+                    //  直接放到 集合中去 (每行单独保留：收银的行还没有 _id，以新的键放入)
+                    tempSamePlu[Guid.NewGuid().ToString("N")] = orderItem;
                 }
             }
             return tempSamePlu.Values.ToList();

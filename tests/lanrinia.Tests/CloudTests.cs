@@ -85,11 +85,15 @@ namespace lanrinia.Tests
             string orderId = (string)order["_id"];
             BaseDAO.insert(BaseDAO.ORDER_ITEM, new Dictionary<string, object> { { "orderId", orderId }, { "productId", "P001" }, { "productNo", "6901" },
                 { "name", "可口 可乐" }, { "count", 2m }, { "price", 4.75m }, { "itemPrice", 9.5m } });
+            // a second line of the same product stays a line of its own
+            BaseDAO.insert(BaseDAO.ORDER_ITEM, new Dictionary<string, object> { { "orderId", orderId }, { "productId", "P001" }, { "productNo", "6901" },
+                { "name", "可口 可乐" }, { "count", 1m }, { "price", 0m }, { "itemPrice", 0m } });
             BaseDAO.insert(BaseDAO.OFFLINE_SESSION_ORDER, new Dictionary<string, object> { { "orderId", orderId }, { "sessionId", sessionId } });
 
             UploadDataService.StartUploadData();
             JObject uploaded = server.getUpload("OrderInfo", orderId);
             Assert.Equal("可口 可乐", (string)uploaded["orderItems"][0]["name"]);
+            Assert.Equal(3m, (decimal)uploaded["orderItems"][0]["count"] + (decimal)uploaded["orderItems"][1]["count"]);
             Assert.Equal(9.5m, (decimal)uploaded["payMoney"]);
             Assert.NotNull(server.getUpload("OfflineSession", sessionId));
             Assert.Equal(1, BaseDAO.getById(BaseDAO.ORDER_INFO, orderId)["uploadStatus"]);
