@@ -51,7 +51,7 @@ namespace lanrinia
 				return;
 			}
 			// isPaying stops Enter and the keypad from starting another payment. It is cleared
-			// here only when the amount is short.
+			// when the amount is short or the payment fails.
 			isPaying = true;
 			decimal price = -1;
 			// TryParse leaves price at 0 when the text cannot be parsed, so such input passes only
@@ -129,6 +129,10 @@ namespace lanrinia
 			catch(Exception excption)
 			{
 				FileWrite.writeLog(excption.StackTrace.ToString());
+				btnCancel.IsEnabled = true;
+				btnDone.IsEnabled = true;
+				isPaying = false;
+				App.showToast("支付失败，请重试!");
 			}
 		}
 
@@ -159,6 +163,9 @@ namespace lanrinia
 				pushUrl = R.online_pay_table_url;
 				jo["orderStatus"] = 5;
 			}
+			// Both buttons stay disabled while the request is pending, so it cannot be posted twice.
+			btnDone.IsEnabled = false;
+			btnCancel.IsEnabled = false;
 			Common.HttpTaskService.postData(pushUrl, jo, Common.HttpVerb.POST,
 				(Common.Response resp) =>
 				{
@@ -187,12 +194,18 @@ namespace lanrinia
 											// - 87.5 = 12.5.
 											tp.CreateOrder(inputPriceVal, inputPriceVal - receiveablePrice, true);
 										}
+										else if(App.mainPage is PutAccountPage)
+										{
+											PutAccountPage pp = (PutAccountPage)this.Tag;
+											pp.CreateOrder(inputPriceVal);
+										}
 										closePage();
 									}
 									else
 									{
 										btnDone.IsEnabled = true;
 										btnCancel.IsEnabled = true;
+										isPaying = false;
 										SpeakerUtils.Speak("支付失败，请重试");
 										App.showToast("支付失败，请重试!");
 									}
@@ -204,6 +217,7 @@ namespace lanrinia
 								{
 									btnDone.IsEnabled = true;
 									btnCancel.IsEnabled = true;
+									isPaying = false;
 									SpeakerUtils.Speak(msg);
 									App.showToast(msg);
 							}));
@@ -254,6 +268,11 @@ namespace lanrinia
 					}
 				}
 			
+			}
+			// With Shift held, the top-row digits and the period key type symbols.
+			if((Keyboard.Modifiers & ModifierKeys.Shift) != 0 && ((e.Key >= Key.D0 && e.Key <= Key.D9) || e.Key == Key.OemPeriod))
+			{
+				isOk = false;
 			}
 			e.Handled = !isOk;
 		}
