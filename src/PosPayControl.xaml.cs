@@ -74,7 +74,7 @@ namespace lanrinia
             try
             {
                 // Only the displayed text is checked for empty or "."; any other unparsable amount
-                // makes decimal.Parse throw, and the catch below logs it.
+                // makes decimal.Parse throw, and the catch below logs it and tells the user.
                 if (txtReceivablePrice.Text != "" && txtReceivablePrice.Text != ".")
                 {
                     decimal receivablePrice = decimal.Parse(this.receivablePrice);
@@ -115,6 +115,9 @@ namespace lanrinia
             catch (Exception ex)
             {
                 FileWrite.writeLog(ex.StackTrace.ToString());
+                btnCancel.IsEnabled = true;
+                btnDone.IsEnabled = true;
+                App.showToast("支付失败，请重试!");
             }
         }
 
@@ -147,6 +150,9 @@ namespace lanrinia
                 bindUrl = R.online_pay_table_url;
                 jData["orderStatus"] = 5;
             }
+            // Both buttons stay disabled while the request is pending, so it cannot be posted twice.
+            btnDone.IsEnabled = false;
+            btnCancel.IsEnabled = false;
             HttpTaskService.postData(bindUrl, jData, HttpVerb.POST, (Response resp) =>
             {
                 // Controls may only be changed on the UI thread, so each response is handled
@@ -170,6 +176,11 @@ namespace lanrinia
                         {
                             TablePage page = (TablePage)App.mainPage;
                             page.CreateOrder(0, 0, true);
+                        }
+                        else if (App.mainPage is PutAccountPage)
+                        {
+                            PutAccountPage page = (PutAccountPage)this.Tag;
+                            page.CreateOrder(0);
                         }
                         closePage();
                     }
