@@ -90,6 +90,8 @@ namespace lanrinia
             decimal.TryParse(txtBalance.Text, out bPrice);
             if (rPrice > bPrice)
             {
+                // Nothing is submitted, so Enter may submit again.
+                code = null;
                 if (isAccount)
                 {
                     App.showToast("余额不足，请充值");
@@ -113,6 +115,7 @@ namespace lanrinia
             }
             else
             {
+                code = null;
                 App.showToast("请输入支付密码");
                 SpeakerUtils.Speak("请输入支付密码");
             }
@@ -192,6 +195,7 @@ namespace lanrinia
                             App.showToast("支付失败，请重试!");
                             inputPwd.Focus();
                             inputPwd.SelectAll();
+                            code = null;
                         }
                     });
                 }, (status, msg) =>
@@ -222,8 +226,9 @@ namespace lanrinia
                     {
                         if (code == null)
                         {
-                            code = inputPwd.Text.Trim();
-                            doPay();
+                            // Goes through the confirm button's funds check, which sets code and
+                            // disables the buttons while the request is pending.
+                            btnDone_Click(null, null);
                         }
                     }
                 }
