@@ -144,10 +144,10 @@ namespace lanrinia
         }
 
         /// <summary>
-        /// Static, so every instance of this control shares the count, and closing one stops
-        /// polling started by any other.
+        /// Each instance has its own count, so a new attempt on another instance does not revive
+        /// the polling of a closed one.
         /// </summary>
-        private static int retryCount = 0;
+        private int retryCount = 0;
         private static int MAXCOUNT = 6;
         /// <summary>
         /// Polls by recursion: each reply that is not a success calls doPay again from the UI
@@ -168,6 +168,11 @@ namespace lanrinia
                         App.showToast("支付失败，请重试!");
                         Application.Current.Dispatcher.Invoke(() =>
                         {
+                            // The next attempt takes a newly scanned code, by Return or by click.
+                            code = null;
+                            txtCode.Text = "";
+                            txtCode.Visibility = Visibility.Visible;
+                            txtCodeShow.Visibility = Visibility.Collapsed;
                             txtCode.IsReadOnly = false;
                             btnDone.Content = "确定";
                             btnDone.IsEnabled = true;
@@ -287,7 +292,19 @@ namespace lanrinia
                 }
                 catch (Exception ex)
                 {
-                    App.showToast(ex.StackTrace);
+                    FileWrite.writeLog(ex.StackTrace);
+                    App.showToast("支付失败，请重试!");
+                    Application.Current.Dispatcher.Invoke(() =>
+                    {
+                        code = null;
+                        txtCode.Text = "";
+                        txtCode.Visibility = Visibility.Visible;
+                        txtCodeShow.Visibility = Visibility.Collapsed;
+                        txtCode.IsReadOnly = false;
+                        btnDone.Content = "确定";
+                        btnDone.IsEnabled = true;
+                        btnCancel.IsEnabled = true;
+                    });
                 }
             }).Start();
         }
