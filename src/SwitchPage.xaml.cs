@@ -142,6 +142,8 @@ namespace lanrinia
             // refund of 0.
             dataGrid1.Columns[3].Visibility = Visibility.Visible;
             txtSessionTitle.Visibility = Visibility.Collapsed;
+            // The pickup tab hides the pager; this list pages again.
+            pageControl.Visibility = Visibility.Visible;
             // Switches back to the open shift, because viewing a past shift replaces
             // R.currentSessionId.
             R.currentSessionId = (string)R.offlineSession["_id"];
@@ -201,8 +203,10 @@ namespace lanrinia
         private void stpBG_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             App.hidePopWin();
-            // Reloads the list for R.currentSessionId so changes made in a dialog show up.
-            reloadData();
+            // Reloads the order list of R.currentSessionId so changes made in a dialog show up.
+            // The pickup rows and the shift history list are not that list, so they stay.
+            if (isCurrent != "Pickup" && dataGrid1.Visibility == Visibility.Visible)
+                reloadData();
         }
 
         private void Window_Closed(object sender, EventArgs e)
@@ -315,14 +319,14 @@ namespace lanrinia
                 }
                 return;
             }
-            
-            this.isCurrent = "Previous";
 
             if (c == 0)
             {
                 App.showToast("无历史班次信息");
                 return;
             }
+            // Set only once the tab really switches, so the tab shown keeps its state.
+            this.isCurrent = "Previous";
             btnCurrent.Background = Application.Current.Resources["DefaultWhite"] as Brush;
             btnCurrent.Foreground = Application.Current.Resources["DefaultGreen"] as Brush;
             btnPickup.Background = Application.Current.Resources["DefaultWhite"] as Brush;
@@ -330,6 +334,7 @@ namespace lanrinia
             btnPrevious.Background = Application.Current.Resources["DefaultGreen"] as Brush;
             btnPrevious.Foreground = Application.Current.Resources["DefaultWhite"] as Brush;
             spQuery.Visibility = Visibility.Collapsed;
+            pageControl.Visibility = Visibility.Visible;
             dataGrid1.Columns[3].Visibility = Visibility.Visible;
             InitHistoryPageControl(c);           
 
@@ -366,7 +371,7 @@ join User u on os.creator = u._id where os.endTime is not null order by os.endTi
                 dr["endTimeStr"] = DateUtils.ConvertLongDateTime(long.Parse(dr["endTime"].ToString())).ToString("yyyy/MM/dd HH:mm");
             }
             dataGridHistory.ItemsSource = dt.AsDataView();
-            DataGridUtils.SetCellBorder(dataGrid1);
+            DataGridUtils.SetCellBorder(dataGridHistory);
         }
 
         private void loadHistoryOrderInfo(string sessionId)
