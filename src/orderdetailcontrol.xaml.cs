@@ -260,7 +260,8 @@ namespace lanrinia
         {
             
             JObject jParam = new JObject();
-            jParam["_id"] = this.orderId;
+            // The pickup order's own id, as orderId may be null in pickup mode.
+            jParam["_id"] = this.pickupOrder["_id"];
             jParam["phone"] = this.phone;
             HttpTaskService.postData(string.Format(R.pickup_order_url), jParam,HttpVerb.POST,(Response resp) => {
 
