@@ -333,6 +333,14 @@ namespace lanrinia
                 App.showToast("请填写收银机名称!");
                 return;
             }
+            // The device registration at start failed (no network then): it is made again, and
+            // the next press activates.
+            if (!R.RegisterInfo.ContainsKey("deviceId"))
+            {
+                App.showToast("正在注册设备，请稍后再激活!");
+                initDevice();
+                return;
+            }
             btnInit.IsEnabled = false;
             storeId = (string)storeList[cbStoreList.SelectedIndex]["_id"];
             storeName = (string)storeList[cbStoreList.SelectedIndex]["name"];
