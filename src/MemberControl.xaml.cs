@@ -38,7 +38,8 @@ namespace lanrinia
             }
             else
             {
-                HttpTaskService.getData(String.Format(R.get_member_info, R.member["_id"].ToString()), response =>
+                string memberId = R.member["_id"].ToString();
+                HttpTaskService.getData(String.Format(R.get_member_info, memberId), response =>
                 {
                     // The member may have been cleared while the request was in flight; the
                     // response is then dropped.
@@ -53,6 +54,10 @@ namespace lanrinia
                     // through the dispatcher.
                     this.Dispatcher.Invoke(() =>
                     {
+                        // Checked again here, as the member may change before this runs; another
+                        // member's figures are dropped too.
+                        if (R.member == null || R.member["_id"].ToString() != memberId)
+                            return;
                         // Stays 0 when the field is missing or does not parse.
                         int score = 0000;
                         if (returnObj.Property("scoreCount") != null)
