@@ -50,7 +50,7 @@ namespace lanrinia
                 // inside the quoted LIKE pattern.
                 dt = SQLiteConn.GetInstance().getDataTable(string.Format(sql, filter.Replace("'", "''")));
                 dataGrid1.ItemsSource = (dt.AsDataView());
-                // Preselects the first match so a single tap on the grid can attach it.
+                // Preselects the first match; a single tap on its row attaches it.
                 dataGrid1.SelectedIndex = 0;
                 DataGridUtils.SetCellBorderBottom(dataGrid1);
 
@@ -315,9 +315,9 @@ namespace lanrinia
         private void dataGrid1_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
 
-            // SelectedItem is null when the tap lands outside a row.
+            // A tap outside the rows attaches nothing, though the first match is preselected.
             DataRowView selectrow = (DataRowView)this.dataGrid1.SelectedItem;
-            if (selectrow == null)
+            if (selectrow == null || ItemsControl.ContainerFromElement(dataGrid1, (DependencyObject)e.OriginalSource) == null)
                 return;
 
             // A fresh dictionary ensures no field from a previously attached member is carried
