@@ -106,6 +106,7 @@ namespace lanrinia
         {
             RegistryKey software = Registry.CurrentUser.OpenSubKey("SOFTWARE");
             RegistryKey sys = software.OpenSubKey("valsavik_store_wpf");
+            software.Close();
             // A missing key under the current user's SOFTWARE means the back-office program is not
             // installed.
             if (sys == null)
@@ -135,6 +136,7 @@ namespace lanrinia
                     cs.FileName = "AutoUpdate.exe";
                     Process.Start(cs);
                 }
+                sys.Close();
             }
         }
 
@@ -366,8 +368,11 @@ namespace lanrinia
             if (runingProcesses.Length > 1)
             {
                 //存在程序子进程并将其激活
-                ShowWindowAsync(runingProcesses[0].MainWindowHandle, WS_SHOWNORMAL);
-                SetForegroundWindow(runingProcesses[0].MainWindowHandle);
+                // The list is in no set order, so the copy brought to the front is one that is not
+                // this process.
+                Process other = Array.Find(runingProcesses, p => p.Id != Process.GetCurrentProcess().Id);
+                ShowWindowAsync(other.MainWindowHandle, WS_SHOWNORMAL);
+                SetForegroundWindow(other.MainWindowHandle);
                 //关闭该程序
                 Application.Current.Shutdown();
                 // Environment.Exit ends the process at once; Shutdown alone would let startup

@@ -194,6 +194,8 @@ namespace lanrinia
             }
             catch (Exception ex)
             {
+                // No timer was started, so the button is enabled again here.
+                btnPrint.IsEnabled = true;
                 App.showToast(ex.StackTrace);
             }
         }
