@@ -389,11 +389,11 @@ namespace lanrinia
                         {
                             // A point is refused as the first character or when one is already
                             // present.
-                            if (ctlStatus.txtMessage.Text.Length == 0 && (key == Key.Decimal || key == Key.OemPeriod))
+                            if (sb.Length == 0 && (key == Key.Decimal || key == Key.OemPeriod))
                             {
                                 return;
                             }
-                            if (ctlStatus.txtMessage.Text.Length > 0 && ctlStatus.txtMessage.Text.Contains(".") && (key == Key.Decimal || key == Key.OemPeriod))
+                            if (sb.ToString().Contains(".") && (key == Key.Decimal || key == Key.OemPeriod))
                             {
                                 return;
                             }
@@ -615,6 +615,12 @@ namespace lanrinia
         {
             if (dr != null)
             {
+                // Weighed rows take their count from the scanned label, and they share one _id.
+                if (dr["isWeighing"].ToString() == "1")
+                {
+                    App.showToast("称重商品不可修改数量");
+                    return;
+                }
                 selectedIndex = this.dataGrid1.SelectedIndex;
                 string itemId = (string)dr["_id"];
                 foreach (DataRow r in dt.Rows)
@@ -643,6 +649,12 @@ namespace lanrinia
         {
             if (dr != null)
             {
+                // Weighed rows take their count from the scanned label, and they share one _id.
+                if (dr["isWeighing"].ToString() == "1")
+                {
+                    App.showToast("称重商品不可修改数量");
+                    return;
+                }
                 selectedIndex = this.dataGrid1.SelectedIndex;
                 string itemId = (string)dr["_id"];
                 foreach (DataRow r in dt.Rows)
@@ -770,7 +782,7 @@ namespace lanrinia
             {
                 string weighCode = productNo.Substring(2, 5);
 
-                string sql = "select productNo,name,1.0 as `count`,sellPrice,_id, case when isDiscount = 1 then '是' else '否' end  as isDiscountStr, case when isWeighing = 1 then 1 else 0 end  as isWeighing, 0.0 as itemPrice,isNeedMake,'[]' as tagInfo  from " + BaseDAO.PRODUCT_INFO + " where isDeploy = 1 and isWeighing = 1 and weighingCode = '" + weighCode.Replace("'", "''") + "' ";
+                string sql = "select productNo,name,1.0 as `count`,sellPrice,_id, case when isDiscount = 1 then '是' else '否' end  as isDiscountStr, case when isWeighing = 1 then 1 else 0 end  as isWeighing, 0.0 as itemPrice, 0.0 as price, 0.0 as discount,isNeedMake,'[]' as tagInfo  from " + BaseDAO.PRODUCT_INFO + " where isDeploy = 1 and isWeighing = 1 and weighingCode = '" + weighCode.Replace("'", "''") + "' ";
                 dtProduct = SQLiteConn.GetInstance().getDataTable(sql);
                 if (dtProduct.Rows.Count == 1)
                 {
@@ -799,7 +811,7 @@ namespace lanrinia
             }
             else
             {
-                string sql2 = "select productNo,name,1.0 as `count`,sellPrice,_id, case when isDiscount = 1 then '是' else '否' end  as isDiscountStr, case when isWeighing = 1 then 1 else 0 end  as isWeighing,isNeedMake,'[]' as tagInfo from " + BaseDAO.PRODUCT_INFO + " where isDeploy = 1 and productNo = '" + productNo.Replace("'", "''") + "' ";
+                string sql2 = "select productNo,name,1.0 as `count`,sellPrice,_id, case when isDiscount = 1 then '是' else '否' end  as isDiscountStr, case when isWeighing = 1 then 1 else 0 end  as isWeighing, 0.0 as itemPrice, 0.0 as price, 0.0 as discount,isNeedMake,'[]' as tagInfo from " + BaseDAO.PRODUCT_INFO + " where isDeploy = 1 and productNo = '" + productNo.Replace("'", "''") + "' ";
 
 
                 dtProduct = SQLiteConn.GetInstance().getDataTable(sql2);
@@ -967,7 +979,7 @@ namespace lanrinia
                     change = storeReviceMoney - decimal.Parse(pay);
                     string pStr = change.ToString();
                     // A zero change is spoken as "零" rather than the digit.
-                    if (pStr == "0")
+                    if (change == 0)
                     {
                         pStr = "零";
                     }
