@@ -385,14 +385,8 @@ namespace lanrinia
 
                     
                     dataSource.saveOrderItem(itemDic);
-                    //更新商品的销售数量
-                    int saleCount = 0;
-                    if(productInfo["saleCount"] != null)
-                    {
-                        saleCount = (int)productInfo["saleCount"];
-                    }
-                    productInfo["saleCount"] = saleCount + 1;
-                    dataSource.saveProductInfo(productInfo);
+                    // The sale count is raised where the dish is ordered (updateOrderItem), not on
+                    // each recalculation.
                 }
             }
             R.orderInfo["discount"] = discount;
