@@ -244,7 +244,7 @@ namespace lanrinia
                 MsgBox.Show("这个订单已在另外一个终端被修改，本次修改无效，请重试", "提示");
                 closePage();
             }
-            else
+            else if (mp is TablePage)
             {
                 (mp as TablePage).updateOrderItemMakeStatus(drv);
                 // The status text and its colour are reread after the page updates the row.
@@ -280,8 +280,8 @@ namespace lanrinia
 
         private void createTagItem(decimal count, decimal setCount, JObject selectedTags = null)
         {
-            //添加一行，放置新口味设置
-            int newRowIndex = tagControlList.Count + 5;
+            //添加一行，放置新口味设置（删除的口味行留在表格中，新行总在最后）
+            int newRowIndex = grid1.RowDefinitions.Count;
             TagControl tc = new TagControl();
             tc.totalCount = count - setCount;
             tc.tic = this;

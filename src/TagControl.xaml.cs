@@ -28,7 +28,8 @@ namespace lanrinia
             }
             // selectedTags["count"] and txtCount are updated together, so Count and the JSON
             // agree.
-            selectedTags["count"] = count;
+            if (selectedTags != null)
+                selectedTags["count"] = count;
             txtCount.Text = count.ToString();
         }
 
@@ -37,7 +38,8 @@ namespace lanrinia
             decimal count = decimal.Parse(txtCount.Text);
             // There is no upper limit; each click adds exactly 1.
             count++;
-            selectedTags["count"] = count;
+            if (selectedTags != null)
+                selectedTags["count"] = count;
             txtCount.Text = count.ToString();
         }
 
@@ -104,7 +106,8 @@ namespace lanrinia
                     arr.Add(c.Content.ToString());
                 }
             }
-            selectedTags["items"] = arr;
+            if (selectedTags != null)
+                selectedTags["items"] = arr;
         }
 
         private void btnDel_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
