@@ -114,6 +114,7 @@ namespace lanrinia
                 {
                     Button btn = this.FindName("btn" + i) as Button;
                     btn.IsEnabled = true;
+                    btn.Content = i.ToString();
                     btn.Background = greyColor;
                     btn.Foreground = fontColor;
                     btn.Visibility = Visibility.Visible;

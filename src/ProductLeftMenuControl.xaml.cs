@@ -81,6 +81,8 @@ namespace lanrinia
                 mi.Selected = (bool)menuItem["selected"];
                 // The cast unboxes, so a typeCount stored as long or any other type throws here.
                 int typeCount = (int)menuItem["typeCount"];
+                if (typeCount > 0)
+                    mi.txtTitle.Text += "(" + typeCount + ")";
                 if (mi.Selected)
                 {
                     selectedIndex = tempIndex;
