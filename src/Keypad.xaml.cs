@@ -22,7 +22,11 @@ namespace lanrinia
 
         private void btnNumber_Click(object sender, RoutedEventArgs e)
         {
-            txtResult.Text += (string)((Button)sender).Content;
+            string key = (string)((Button)sender).Content;
+            // An amount takes one point at most.
+            if (key == "." && txtResult.Text.Contains("."))
+                return;
+            txtResult.Text += key;
         }
 
         private void btnBack_Click(object sender, RoutedEventArgs e)
