@@ -29,10 +29,22 @@ namespace lanrinia
         {
             // 获取客户端连接
             TcpListener tcplt = (TcpListener)result.AsyncState;
-            TcpClient tcpclient = tcplt.EndAcceptTcpClient(result);
-            // 添加到列表
+            TcpClient tcpclient = null;
+            try
+            {
+                tcpclient = tcplt.EndAcceptTcpClient(result);
+            }
+            catch (ObjectDisposedException)
+            {
+                // 监听已停止(Shutdown), 不再接收客户端
+                return;
+            }
+            // 添加到列表, 与广播、关闭和移除客户端互斥
             TClient tclient = new TClient(tcpclient, this);
-            Clients.Add(tclient);
+            lock (Clients)
+            {
+                Clients.Add(tclient);
+            }
             // 接收下一个客户端
             tcplt.BeginAcceptTcpClient(ClientAccept, tcplt);
         }
@@ -42,21 +54,27 @@ namespace lanrinia
         #region 广播消息
         public void SendMsg(string msg)
         {
-            foreach (var client in Clients)
+            lock (Clients)
             {
-                client.SendMsg(msg);
+                foreach (var client in Clients)
+                {
+                    client.SendMsg(msg);
+                }
             }
         }
 
         public void SendMsg(string msg, TClient excludeClient)
         {
-            foreach (var client in Clients)
+            lock (Clients)
             {
-                if (client != excludeClient)
+                foreach (var client in Clients)
                 {
-                    client.SendMsg(msg);
-                }
+                    if (client != excludeClient)
+                    {
+                        client.SendMsg(msg);
+                    }
 
+                }
             }
         }
         #endregion
@@ -64,9 +82,12 @@ namespace lanrinia
         #region 关闭服务端
         public void Shutdown()
         {
-            foreach (var client in Clients)
+            lock (Clients)
             {
-                client.Close();
+                foreach (var client in Clients)
+                {
+                    client.Close();
+                }
             }
             tcplistener.Stop();
         }
