@@ -41,14 +41,18 @@ namespace lanrinia
         /// </summary>
         private bool isOnline = false;
         /// <summary>
+        /// Close was called: no callback connects again.
+        /// </summary>
+        private bool isClosed = false;
+        /// <summary>
         /// 开始连接服务器程序
         /// 这里使用异步方式连接以避免阻塞GUI线程
         /// </summary>
         private void BeginConnection()
         {
             // The old client is closed before a new one is created, so only one connection attempt
-            // is held at a time.
-            if(!isOnline)
+            // is held at a time. After Close no new connection is made.
+            if(!isOnline && !isClosed)
             {
                 if (tcpClient != null)
                 {
@@ -62,7 +66,8 @@ namespace lanrinia
 
         /// <summary>
         /// Runs on a thread-pool thread. On failure it waits 3 seconds on that thread and tries
-        /// again, so retries continue for as long as the server cannot be reached.
+        /// again, so retries continue for as long as the server cannot be reached and Close
+        /// has not been called.
         /// </summary>
         private void DoBeginConnectCallback(IAsyncResult iar)
         {
@@ -112,6 +117,11 @@ namespace lanrinia
                 // already waiting.
                 {
                     int readLength = dataStream.EndRead(result);
+                    // Zero bytes: the server closed the connection, so connect again below.
+                    if (readLength == 0)
+                    {
+                        throw new System.IO.IOException("服务器已断开连接");
+                    }
                     List<byte> lstTemp = new List<byte>();
                     lstTemp.AddRange((byte[])result.AsyncState);
                     // Trims the list to the bytes actually read. For example, a 37-byte read
@@ -132,7 +142,12 @@ namespace lanrinia
             }
             catch (Exception ex)
             {
-                isOnline = false;
+                // Only the first of a failed read and write on this connection reconnects.
+                lock (this)
+                {
+                    if (!isOnline) return;
+                    isOnline = false;
+                }
                 System.Threading.Thread.Sleep(3000);
                 BeginConnection();
             }
@@ -161,19 +176,25 @@ namespace lanrinia
             }
             catch (Exception)
             {
-                isOnline = false;
+                // Only the first of a failed read and write on this connection reconnects.
+                lock (this)
+                {
+                    if (!isOnline) return;
+                    isOnline = false;
+                }
                 System.Threading.Thread.Sleep(3000);
                 BeginConnection();
             }
         }
 
         /// <summary>
-        /// Must only be called after a connection was made; before that, dataStream is null.
+        /// Also called before a connection was made, when dataStream is still null.
         /// </summary>
         public void Close()
         {
-            dataStream.Dispose();
-            tcpClient.Close();
+            isClosed = true;
+            dataStream?.Dispose();
+            tcpClient?.Close();
             dataStream = null;
             tcpClient = null;
         }
