@@ -97,7 +97,12 @@ namespace lanrinia
             }
             catch (Exception)
             {
-                return;
+                // 处理出错后不再读取, 同样关闭并移除客户端
+                lock (m_Parent.Clients)
+                {
+                    tcpclient.Close();
+                    m_Parent.Clients.Remove(this);
+                }
             }
         }
 
