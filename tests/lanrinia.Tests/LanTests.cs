@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
 using System.ServiceModel.Web;
 using Common;
 using lanrinia.DAO;
@@ -129,6 +133,47 @@ namespace lanrinia.Tests
             {
                 R.isClient = false;
                 R.RegisterInfo = null;
+            }
+        }
+
+        [Fact]
+        public void CashierBroadcastsWhileTerminalsConnect()
+        {
+            MyTcpServer cashier = new MyTcpServer("127.0.0.1", 18624);
+            List<TcpClient> terminals = new List<TcpClient>();
+            Task connecting = Task.Run(() => { for (int i = 0; i < 30; i++) terminals.Add(new TcpClient("127.0.0.1", 18624)); });
+            try
+            {
+                // each terminal that the cashier takes in joins the list while it broadcasts
+                while (cashier.Clients.Count < 30)
+                {
+                    cashier.SendMsg("table reload");
+                    Thread.Sleep(1);
+                }
+                connecting.Wait();
+            }
+            finally
+            {
+                terminals.ForEach(t => t.Close());
+                cashier.Shutdown();
+            }
+        }
+
+        [Fact]
+        public void ClosedTerminalConnectionStaysClosed()
+        {
+            // the cashier is not up yet when the table page leaves
+            new MyTcpClient("127.0.0.1", 18524).Close();
+            TcpListener cashier = new TcpListener(IPAddress.Loopback, 18524);
+            cashier.Start();
+            try
+            {
+                Thread.Sleep(3500);
+                Assert.False(cashier.Pending());
+            }
+            finally
+            {
+                cashier.Stop();
             }
         }
 
