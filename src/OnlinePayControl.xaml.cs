@@ -165,19 +165,7 @@ namespace lanrinia
                     // goes out once after closePage.
                     if (retryCount >= MAXCOUNT)
                     {
-                        App.showToast("支付失败，请重试!");
-                        Application.Current.Dispatcher.Invoke(() =>
-                        {
-                            // The next attempt takes a newly scanned code, by Return or by click.
-                            code = null;
-                            txtCode.Text = "";
-                            txtCode.Visibility = Visibility.Visible;
-                            txtCodeShow.Visibility = Visibility.Collapsed;
-                            txtCode.IsReadOnly = false;
-                            btnDone.Content = "确定";
-                            btnDone.IsEnabled = true;
-                            btnCancel.IsEnabled = true;
-                        });
+                        payFailed();
                         return;
                     }
                     if (sleep > 0)
@@ -293,20 +281,29 @@ namespace lanrinia
                 catch (Exception ex)
                 {
                     FileWrite.writeLog(ex.StackTrace);
-                    App.showToast("支付失败，请重试!");
-                    Application.Current.Dispatcher.Invoke(() =>
-                    {
-                        code = null;
-                        txtCode.Text = "";
-                        txtCode.Visibility = Visibility.Visible;
-                        txtCodeShow.Visibility = Visibility.Collapsed;
-                        txtCode.IsReadOnly = false;
-                        btnDone.Content = "确定";
-                        btnDone.IsEnabled = true;
-                        btnCancel.IsEnabled = true;
-                    });
+                    payFailed();
                 }
             }).Start();
+        }
+
+        /// <summary>
+        /// Tells the user the attempt failed and frees the dialog; the next attempt takes a newly
+        /// scanned code, by Return or by click.
+        /// </summary>
+        private void payFailed()
+        {
+            App.showToast("支付失败，请重试!");
+            Application.Current.Dispatcher.Invoke(() =>
+            {
+                code = null;
+                txtCode.Text = "";
+                txtCode.Visibility = Visibility.Visible;
+                txtCodeShow.Visibility = Visibility.Collapsed;
+                txtCode.IsReadOnly = false;
+                btnDone.Content = "确定";
+                btnDone.IsEnabled = true;
+                btnCancel.IsEnabled = true;
+            });
         }
 
         private void inputPwd_LostFocus(object sender, RoutedEventArgs e)
