@@ -34,7 +34,7 @@ namespace lanrinia
                     using (var cmd = conn.CreateCommand())
                     {
                         var da = new System.Data.SQLite.SQLiteDataAdapter();
-                        da.SelectCommand = (System.Data.SQLite.SQLiteCommand)cmd;
+                        da.SelectCommand = cmd;
                         da.SelectCommand.CommandText = "select * from OrderInfo where uploadStatus = 0 and retryCount < 5 limit 100";
                         var dt = new DataTable();
                         da.Fill(dt);
@@ -80,7 +80,7 @@ namespace lanrinia
                                 }
                                 var json = JObject.FromObject(needUploadData);
                                 // only the upload shows no pay amount for an unpaid order: the row written back below keeps it
-                                if (orderStatus != 5)
+                                if (orderStatus != OrderStatus.ORDER_TYPE_END)
                                 {
                                     json["payMoney"] = 0;
                                 }
@@ -181,7 +181,7 @@ namespace lanrinia
             var copyOrderItems = new List<Dictionary<string, object>>();
             foreach (var item in orderItemsParam)
             {
-                copyOrderItems.Add((Dictionary<string, object>)BeanUtils.CloneDictionary(item));
+                copyOrderItems.Add(BeanUtils.CloneDictionary(item));
             }
             return copyOrderItems;
         }
