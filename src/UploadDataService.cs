@@ -130,10 +130,10 @@ namespace lanrinia
         {
             var tableOrderItemList = new List<Dictionary<string, object>>();
             var tableOrderList = BaseDAO.getListByWhere(BaseDAO.TABLE_ORDER, string.Format("orderId = '{0}'", needUploadData["_id"]), null, null);
-            foreach (var temp in tableOrderList)
+            foreach (var tableOrder in tableOrderList)
             {
-                var temOolist = BaseDAO.getListByWhere(BaseDAO.TABLE_ORDER_ITEM, string.Format("tableOrderId = '{0}'", temp["_id"]), null, null);
-                tableOrderItemList.AddRange(temOolist);
+                var tableOrderItems = BaseDAO.getListByWhere(BaseDAO.TABLE_ORDER_ITEM, string.Format("tableOrderId = '{0}'", tableOrder["_id"]), null, null);
+                tableOrderItemList.AddRange(tableOrderItems);
             }
 
             needUploadData["tableOrderList"] = tableOrderList;
