@@ -67,9 +67,9 @@ namespace lanrinia
             string sql = @"select item.*,toi.count as itemCount,toi.makeStatus as mStatus,toi._id as tableOrderItemId from OrderItem item inner join TableOrderItem toi on toi.itemId = item._id
                             inner join TableOrder to1 on to1._id = toi.tableOrderId and to1._id = '" + escapeSql(tableOrderId) + "' and to1.tableInfoId = '" + escapeSql(tableInfoId) + @"'";
 
-            DataTable tb1 = SQLiteConn.GetInstance().getDataTable(sql);
+            DataTable items = SQLiteConn.GetInstance().getDataTable(sql);
 
-            foreach (DataRow row in tb1.Rows)
+            foreach (DataRow row in items.Rows)
             {
                 DataRow r = dt.NewRow();
                 // The grid's _id holds the product id, not the line's id; the line's own
@@ -78,7 +78,7 @@ namespace lanrinia
 
                 // Name, number, price and flags come from the current product row, one lookup per
                 // line, not from the order line.
-                Dictionary<string, object> tmp = BaseDAO.getById(BaseDAO.PRODUCT_INFO, (string)row["productId"]);
+                Dictionary<string, object> product = BaseDAO.getById(BaseDAO.PRODUCT_INFO, (string)row["productId"]);
 
                 // count and makeStatus come from TableOrderItem under the itemCount and mStatus
                 // aliases, apart from any same-named columns that item.* brings in.
@@ -90,16 +90,16 @@ namespace lanrinia
                 r["makeStatus"] = Enum.Parse(typeof(MakeStatus), row["mStatus"].ToString()).ToString();
                 // Null, DBNull and empty product numbers all show the 无编号 placeholder, since
                 // DBNull.ToString() is empty.
-                string productNo = tmp["productNo"] == null ? string.Empty : tmp["productNo"].ToString();
+                string productNo = product["productNo"] == null ? string.Empty : product["productNo"].ToString();
                 r["productNo"] = productNo == string.Empty ? "无编号" : productNo;
-                r["name"] = tmp["name"];
-                r["sellPrice"] = tmp["sellPrice"];
+                r["name"] = product["name"];
+                r["sellPrice"] = product["sellPrice"];
                 // A NULL flag counts as false. Any other value must parse as True or False, or
                 // bool.Parse throws; isNeedMake below follows the same rule.
-                bool sp = tmp["isDiscount"] != DBNull.Value ? bool.Parse(tmp["isDiscount"].ToString()) : false;
-                r["isDiscountStr"] = sp ? "是" : "否";
-                bool npr = tmp["isNeedMake"] != DBNull.Value ? bool.Parse(tmp["isNeedMake"].ToString()) : false;
-                r["isNeedMake"] = npr;
+                bool isDiscount = product["isDiscount"] != DBNull.Value ? bool.Parse(product["isDiscount"].ToString()) : false;
+                r["isDiscountStr"] = isDiscount ? "是" : "否";
+                bool isNeedMake = product["isNeedMake"] != DBNull.Value ? bool.Parse(product["isNeedMake"].ToString()) : false;
+                r["isNeedMake"] = isNeedMake;
 
                 // tagInfo is taken from the OrderItem row, not from the product.
                 r["tagInfo"] = row["tagInfo"];
@@ -385,8 +385,8 @@ select ai.name as areaName,ti.name as tableName,ai._id as areaInfoId,ti._id as t
         /// </summary>
         public void deleteTableOrderItem(string tableOrderId, string orderItemId)
         {
-            Dictionary<string,Object> tableOption = BaseDAO.getOneByWhere(BaseDAO.TABLE_ORDER_ITEM,string.Format("tableOrderId = '{0}' and itemId = '{1}' ",escapeSql(tableOrderId),escapeSql(orderItemId)));
-            BaseDAO.delete(BaseDAO.TABLE_ORDER_ITEM, (string)tableOption["_id"]);
+            Dictionary<string,Object> tableOrderItem = BaseDAO.getOneByWhere(BaseDAO.TABLE_ORDER_ITEM,string.Format("tableOrderId = '{0}' and itemId = '{1}' ",escapeSql(tableOrderId),escapeSql(orderItemId)));
+            BaseDAO.delete(BaseDAO.TABLE_ORDER_ITEM, (string)tableOrderItem["_id"]);
         }
 
         public void saveTableOrder(Dictionary<string, Object> tableOrder)
@@ -407,13 +407,13 @@ select ai.name as areaName,ti.name as tableName,ai._id as areaInfoId,ti._id as t
 
             DataTable dt = Common.SQLiteConn.GetInstance().getDataTable(sql);
 
-            List<string> dic = new List<string>();
+            List<string> tags = new List<string>();
             foreach (DataRow dr in dt.Rows)
             {
-                dic.Add(dr["name"].ToString());
+                tags.Add(dr["name"].ToString());
             }
 
-            return dic;
+            return tags;
         }
 
         public Dictionary<string, Object> getTableOrderItem(string tableOrderItemId)
