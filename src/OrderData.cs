@@ -80,8 +80,7 @@ namespace lanrinia
                            p.isWeighing,item.tagInfo FROM 
                         orderInfo oi,productInfo p,orderitem item WHERE item.`orderId` = oi.`_id` 
                         AND p.`_id` = item.`productId` AND oi.`_id` = '" + escapeSql(orderId) + "'  ";
-            DataTable dt = SQLiteConn.GetInstance().getDataTable(sql);
-            this.productInfoDetails = dt;
+            this.productInfoDetails = SQLiteConn.GetInstance().getDataTable(sql);
         }
     }
 }

@@ -146,9 +146,7 @@ select ai.name as areaName,ti.name as tableName,ai._id as areaInfoId,ti._id as t
             // where clause.
             sql = sql + " order by a.aNo,a.tNo ";
 
-            DataTable dt = SQLiteConn.GetInstance().getDataTable(sql);
-
-            return dt;
+            return SQLiteConn.GetInstance().getDataTable(sql);
 
         }
 
@@ -158,8 +156,7 @@ select ai.name as areaName,ti.name as tableName,ai._id as areaInfoId,ti._id as t
         /// </summary>
         public Dictionary<string, Object> getTableOrderItem(string tableOrderId, string orderItemId)
         {
-            Dictionary<string, Object> dic = BaseDAO.getOneByWhere(BaseDAO.TABLE_ORDER_ITEM, string.Format("tableOrderId = '{0}' and itemId = '{1}' ", escapeSql(tableOrderId), escapeSql(orderItemId)));
-            return dic;
+            return BaseDAO.getOneByWhere(BaseDAO.TABLE_ORDER_ITEM, string.Format("tableOrderId = '{0}' and itemId = '{1}' ", escapeSql(tableOrderId), escapeSql(orderItemId)));
         }
 
         public Dictionary<string, Object> getOrderItem(string orderId, string productId)
@@ -418,8 +415,7 @@ select ai.name as areaName,ti.name as tableName,ai._id as areaInfoId,ti._id as t
 
         public Dictionary<string, Object> getTableOrderItem(string tableOrderItemId)
         {
-            Dictionary<string, Object> dic = BaseDAO.getById(BaseDAO.TABLE_ORDER_ITEM, tableOrderItemId);
-            return dic;
+            return BaseDAO.getById(BaseDAO.TABLE_ORDER_ITEM, tableOrderItemId);
         }
 
         public Dictionary<string, Object> getOrderItem(string orderItemId)

@@ -122,8 +122,7 @@ namespace lanrinia.DAO
             {
                 cmdText += " limit " + limit;
             }
-            DataTable dt = SQLiteConn.GetInstance().getDataTable(cmdText);
-            return dt;
+            return SQLiteConn.GetInstance().getDataTable(cmdText);
         }
         public static List<Dictionary<string, object>> getListByWhere(string table, string whereStr, string orderByStr, string limit = null)
         {
