@@ -293,12 +293,12 @@ namespace lanrinia.DAO
                 };
             }
         }
-        public static List<string> genInsertSql(string table, List<JObject> jArray)
+        public static List<string> genInsertSql(string table, List<JObject> rows)
         {
             List<string> result = new List<string>();
-            JObject obj = jArray[0];
+            JObject first = rows[0];
             Dictionary<string, string> keyMap = new Dictionary<string, string>();
-            foreach (JProperty jProperty in obj.Properties())
+            foreach (JProperty jProperty in first.Properties())
             {
                 keyMap[jProperty.Name.ToLower()] = jProperty.Name;
             }
@@ -320,14 +320,14 @@ namespace lanrinia.DAO
                     }
                 }
             }
-            foreach (JObject obj1 in jArray){
+            foreach (JObject row in rows){
                 Dictionary<string, JToken> tempData = new Dictionary<string, JToken>();
                 foreach (DataRow dr in schemaTable.Rows)
                 {
                     string columnName = ((string)dr["ColumnName"]).ToLower();
                     if (keyMap.ContainsKey(columnName))
                     {
-                        tempData.Add(keyMap[columnName], obj1[keyMap[columnName]]);
+                        tempData.Add(keyMap[columnName], row[keyMap[columnName]]);
                     }
                 }
                 StringBuilder sb = new StringBuilder("insert into ").Append(table).Append(" ( ");
@@ -450,8 +450,8 @@ namespace lanrinia.DAO
             {
                 using (IDbCommand cmd = conn.CreateCommand())
                 {
-                    string whereStr = "delete from " + table + " where _id = @_id";
-                    cmd.CommandText = whereStr;
+                    string cmdText = "delete from " + table + " where _id = @_id";
+                    cmd.CommandText = cmdText;
                     cmd.Parameters.Add(new SQLiteParameter("_id", _id));
                     cmd.ExecuteNonQuery();
                 };
