@@ -186,21 +186,21 @@ namespace lanrinia
         public HttpResponseData SaveOrderItem(HttpRequestData requestData)
         {
             var inObj = JObject.Parse(requestData.content);
-            var item = dataSource.saveOrderItem((Dictionary<String, Object>)Common.BeanUtils.Json2Dic(inObj));
+            var item = dataSource.saveOrderItem(Common.BeanUtils.Json2Dic(inObj));
             return new HttpResponseData(JObject.FromObject(item));
         }
 
         public HttpResponseData SaveTableOrderItem(HttpRequestData requestData)
         {
             var inObj = JObject.Parse(requestData.content);
-            var item = dataSource.saveTableOrderItem((Dictionary<String, Object>)Common.BeanUtils.Json2Dic(inObj));
+            var item = dataSource.saveTableOrderItem(Common.BeanUtils.Json2Dic(inObj));
             return new HttpResponseData(JObject.FromObject(item));
         }
 
         public HttpResponseData SaveProductInfo(HttpRequestData requestData)
         {
             var inObj = JObject.Parse(requestData.content);
-            dataSource.saveProductInfo((Dictionary<String, Object>)Common.BeanUtils.Json2Dic(inObj));
+            dataSource.saveProductInfo(Common.BeanUtils.Json2Dic(inObj));
             return new HttpResponseData(inObj);
         }
 
@@ -239,7 +239,7 @@ namespace lanrinia
         public HttpResponseData SaveOrderInfo(HttpRequestData requestData)
         {
             var inObj = JObject.Parse(requestData.content);
-            dataSource.saveOrderInfo((Dictionary<String, Object>)Common.BeanUtils.Json2Dic(inObj));
+            dataSource.saveOrderInfo(Common.BeanUtils.Json2Dic(inObj));
             return new HttpResponseData(inObj);
         }
 
@@ -255,7 +255,7 @@ namespace lanrinia
         public HttpResponseData SaveTableOrder(HttpRequestData requestData)
         {
             var inObj = JObject.Parse(requestData.content);
-            dataSource.saveTableOrder((Dictionary<String, Object>)Common.BeanUtils.Json2Dic(inObj));
+            dataSource.saveTableOrder(Common.BeanUtils.Json2Dic(inObj));
             return new HttpResponseData(inObj);
         }
 
