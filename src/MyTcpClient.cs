@@ -101,8 +101,8 @@ namespace lanrinia
         {
             // The received bytes are not interpreted. Any data from the server triggers a table
             // refresh.
-            byte[] mybufsize = new byte[1024];
-            dataStream.BeginRead(mybufsize, 0, mybufsize.Length, new AsyncCallback(DataRec), mybufsize);
+            byte[] buffer = new byte[1024];
+            dataStream.BeginRead(buffer, 0, buffer.Length, new AsyncCallback(DataRec), buffer);
         }
 
         /// <summary>
