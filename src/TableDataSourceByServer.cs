@@ -242,13 +242,13 @@ namespace lanrinia
         public List<string> getTagList(String entityId)
         {
             var r = Common.HttpTaskService.getDataSync(string.Format(RT.get_tag_info_list, entityId));
-            List<string> dic = new List<string>();
+            List<string> tags = new List<string>();
             // Items here are plain strings, not objects.
             foreach (var t in (JArray)r.result["items"])
             {
-                dic.Add((string)t);
+                tags.Add((string)t);
             }
-            return dic;
+            return tags;
         }
 
         public Dictionary<string, Object> getTableOrderItem(string tableOrderItemId)
