@@ -446,13 +446,13 @@ namespace lanrinia
     {
         public void Render(FlowDocument doc, object data)
         {
-            SwitchData orderinfo = (SwitchData)data;
+            SwitchData switchData = (SwitchData)data;
             Style cellStyle = doc.Resources["BorderedCell"] as Style;
             // These names must match both the SwitchData property names and the named
             // TableRowGroups in SwitchDocument.xaml. A table with no matching group throws when
             // rows are added.
             string[] findNames = new string[] { "payTypeDetails", "productTypeDetails", "productInfoDetails", "rechargePayTypeDetails" };
-            Type classType = orderinfo.GetType();
+            Type classType = switchData.GetType();
             foreach (string name in findNames)
             {
                 System.Reflection.PropertyInfo p = classType.GetProperty(name);
@@ -460,7 +460,7 @@ namespace lanrinia
                 {
                     continue;
                 }
-                DataTable dt = (DataTable)p.GetValue(orderinfo, null);
+                DataTable dt = (DataTable)p.GetValue(switchData, null);
                 if (dt != null)
                 {
                     TableRowGroup tg = doc.FindName(name) as TableRowGroup;
