@@ -40,8 +40,7 @@ namespace lanrinia
                         totalItemPrice += decimal.Parse(price) * decimal.Parse(count);
                         // Two rows per item: the name, then "price元 x count" aligned right.
                         TableRow r1 = new TableRow();
-                        string productNameFormat = productName;
-                        Paragraph pr1 = PrintPreviewWindow.createText(productNameFormat);
+                        Paragraph pr1 = PrintPreviewWindow.createText(productName);
                         pr1.Padding = new Thickness(0);
                         TableCell tc = new TableCell(pr1);
                         tc.Style = tableStyle;
