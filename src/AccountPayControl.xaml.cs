@@ -160,7 +160,7 @@ namespace lanrinia
             {
                 url = R.online_pay_table_url;
                 // Table orders use their own URL and carry orderStatus 5.
-                orderData["orderStatus"] = 5;
+                orderData["orderStatus"] = OrderStatus.ORDER_TYPE_END;
             }
                 HttpTaskService.postData(url, orderData, Common.HttpVerb.POST, (resp) =>
                 {

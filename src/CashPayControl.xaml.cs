@@ -161,7 +161,7 @@ namespace lanrinia
 			if(isTableOrder)
 			{
 				pushUrl = R.online_pay_table_url;
-				jo["orderStatus"] = 5;
+				jo["orderStatus"] = OrderStatus.ORDER_TYPE_END;
 			}
 			// Both buttons stay disabled while the request is pending, so it cannot be posted twice.
 			btnDone.IsEnabled = false;

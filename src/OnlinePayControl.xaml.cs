@@ -198,7 +198,7 @@ namespace lanrinia
                         rest.PostData["totalFee"] = Decimal.Parse(receivablePrice);
                         if (isTableOrder)
                         {
-                            rest.PostData["orderStatus"] = 5;
+                            rest.PostData["orderStatus"] = OrderStatus.ORDER_TYPE_END;
                         }
                     }
                     else

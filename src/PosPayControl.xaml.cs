@@ -148,7 +148,7 @@ namespace lanrinia
             if (isTableOrder)
             {
                 bindUrl = R.online_pay_table_url;
-                jData["orderStatus"] = 5;
+                jData["orderStatus"] = OrderStatus.ORDER_TYPE_END;
             }
             // Both buttons stay disabled while the request is pending, so it cannot be posted twice.
             btnDone.IsEnabled = false;
