@@ -108,13 +108,13 @@ this.txtInputReceiveAmount.Text=receiveAmount.ToString();
 /// </summary>
 private decimal getReceiveAmount(decimal receiveAmount){
 if(receiveAmount<1m){return receiveAmount;}
-bool b=(receiveAmount%1m)>0m;
-if(b){return System.Math.Floor(receiveAmount);}
+bool hasFraction=(receiveAmount%1m)>0m;
+if(hasFraction){return System.Math.Floor(receiveAmount);}
 // molingPostistion starts at 10 and grows tenfold after each successful step. When flooring
 // reaches 0, it resets to 10 and the full amount due is returned, so the next press starts the
 // cycle over.
-decimal n=System.Math.Floor(receiveAmount/this.molingPostistion)*this.molingPostistion;
-if(n!=0){this.molingPostistion*=10m;return n;}
+decimal floored=System.Math.Floor(receiveAmount/this.molingPostistion)*this.molingPostistion;
+if(floored!=0){this.molingPostistion*=10m;return floored;}
 else{this.molingPostistion=10m;receiveAmount=0m;return decimal.Parse(txtReceiveAmount.Text);}
 }
 public void showAccountPay(){
@@ -149,15 +149,15 @@ DataRow dr=(DataRow)tc.Tag;
 var tableInfoId=dr["tableInfoId"].ToString();
 var tableOrderId=dr["tableOrderId"].ToString();
 var orderId=dr["orderId"].ToString();
-Dictionary<string,object> d=BaseDAO.getById(BaseDAO.ORDER_INFO,orderId);
-decimal mtotalPrice=decimal.Parse(d["totalPrice"].ToString());
+Dictionary<string,object> order=BaseDAO.getById(BaseDAO.ORDER_INFO,orderId);
+decimal mtotalPrice=decimal.Parse(order["totalPrice"].ToString());
 totalPrice+=mtotalPrice;
-decimal mproductPrice=decimal.Parse(d["productPrice"].ToString());
+decimal mproductPrice=decimal.Parse(order["productPrice"].ToString());
 productPrice+=mproductPrice;
-decimal mtotalCount=decimal.Parse(d["totalCount"].ToString());
+decimal mtotalCount=decimal.Parse(order["totalCount"].ToString());
 totalCount+=mtotalCount;
 // An order without a discount has no discountMoney.
-decimal mdiscountmoney=decimal.Parse((d["discountMoney"]??0).ToString());
+decimal mdiscountmoney=decimal.Parse((order["discountMoney"]??0).ToString());
 discountmoney+=mdiscountmoney;
 }
 this.txtTotalAmount.Text=productPrice+"";
@@ -193,25 +193,25 @@ if(R.member!=null&&R.member.ContainsKey("scoreRule")){
 int score=0;
 int.TryParse(this.memberControl.txtScore.Text,out score);
 // scoreRule has the form points=money. Parsing throws if either part is missing or not numeric.
-var ss=R.member["scoreRule"].ToString().Split("=".ToCharArray());
-int val1=int.Parse(ss[0]);
-decimal val2=decimal.Parse(ss[1]);
-// The deduction can't exceed the total and comes in whole blocks of val2. With rule "100=5" and
+var ruleParts=R.member["scoreRule"].ToString().Split("=".ToCharArray());
+int ruleScore=int.Parse(ruleParts[0]);
+decimal ruleMoney=decimal.Parse(ruleParts[1]);
+// The deduction can't exceed the total and comes in whole blocks of ruleMoney. With rule "100=5" and
 // total 23.4, the block count is 4, so at most 20 can be deducted.
-decimal avail_withScore=(int)(MyMath.Round(totalPrice/val2,2))*val2;
+decimal avail_withScore=(int)(MyMath.Round(totalPrice/ruleMoney,2))*ruleMoney;
 decimal tmp_avail_withScore=0m;
 int tmp_useScore=0;
-if(score>=val1){
+if(score>=ruleScore){
 //满足对冲条件
-var t=score%val1;
-tmp_useScore=score-t;
-// tmp_useScore/val1 is integer division. With 350 points and rule "100=5", 300 points are used,
+var remainder=score%ruleScore;
+tmp_useScore=score-remainder;
+// tmp_useScore/ruleScore is integer division. With 350 points and rule "100=5", 300 points are used,
 // worth 15.
-tmp_avail_withScore=(tmp_useScore/val1)* val2;
+tmp_avail_withScore=(tmp_useScore/ruleScore)* ruleMoney;
 }
 // When the points are worth more than the cap, they are cut down to the cap. With 1000 points and
 // a cap of 20, 400 points are used.
-if(avail_withScore<tmp_avail_withScore){tmp_avail_withScore=avail_withScore;tmp_useScore=(int)(tmp_avail_withScore/val2*val1);}
+if(avail_withScore<tmp_avail_withScore){tmp_avail_withScore=avail_withScore;tmp_useScore=(int)(tmp_avail_withScore/ruleMoney*ruleScore);}
 this.txtScoreDeduction.Text=tmp_avail_withScore+"";
 this.txtScore.Text=tmp_useScore+"";
 //判断是否用掉改积分
@@ -296,21 +296,21 @@ if(R.member!=null&&R.member.ContainsKey("scoreRule")){
 //设置积分相关
 int score=0;
 int.TryParse(this.memberControl.txtScore.Text,out score);
-var ss=R.member["scoreRule"].ToString().Split("=".ToCharArray());
-int val1=int.Parse(ss[0]);
-decimal val2=decimal.Parse(ss[1]);
+var ruleParts=R.member["scoreRule"].ToString().Split("=".ToCharArray());
+int ruleScore=int.Parse(ruleParts[0]);
+decimal ruleMoney=decimal.Parse(ruleParts[1]);
 // Same capping rule as in RefreshUnionPaySummary. With rule "100=5" and total 23.4, at most 20 can
 // be deducted.
-decimal avail_withScore=(int)(MyMath.Round(totalPrice/val2,2))*val2;
+decimal avail_withScore=(int)(MyMath.Round(totalPrice/ruleMoney,2))*ruleMoney;
 decimal tmp_avail_withScore=0m;
 int tmp_useScore=0;
-if(score>=val1){
+if(score>=ruleScore){
 //满足对冲条件
-var t=score%val1;
-tmp_useScore=score-t;
-tmp_avail_withScore=(tmp_useScore/val1)* val2;
+var remainder=score%ruleScore;
+tmp_useScore=score-remainder;
+tmp_avail_withScore=(tmp_useScore/ruleScore)* ruleMoney;
 }
-if(avail_withScore<tmp_avail_withScore){tmp_avail_withScore=avail_withScore;tmp_useScore=(int)(tmp_avail_withScore/val2*val1);}
+if(avail_withScore<tmp_avail_withScore){tmp_avail_withScore=avail_withScore;tmp_useScore=(int)(tmp_avail_withScore/ruleMoney*ruleScore);}
 this.txtScoreDeduction.Text=tmp_avail_withScore+"";
 this.txtScore.Text=tmp_useScore+"";
 //判断是否用掉改积分
@@ -360,11 +360,11 @@ if(R.member==null){SelectMemberControl select=new SelectMemberControl();App.show
 if(txtScore.Text=="0"||txtScore.Text==""){App.showToast("没有积分可以使用");return;}
 if(txtScore.Text!="0"&&txtScore.Text!="")
 if(R.member.ContainsKey("scoreRule")&&!R.member.ContainsKey("isScoreDeduction")){
-string[] ss=R.member["scoreRule"].ToString().Split("=".ToCharArray());
-decimal score =decimal.Parse(ss[1]);
+string[] ruleParts=R.member["scoreRule"].ToString().Split("=".ToCharArray());
+decimal ruleMoney =decimal.Parse(ruleParts[1]);
 decimal price=decimal.Parse(this.txtInputReceiveAmount.Text);
 // Points can only be applied once the amount due reaches the money value of one point block.
-if(price<score){App.showToast("订单总金额未满足最小抵扣金额: "+score+"元");return;}
+if(price<ruleMoney){App.showToast("订单总金额未满足最小抵扣金额: "+ruleMoney+"元");return;}
 }
 // Toggles isScoreDeduction. The recalculation in RefreshSummary then sets or clears useScore and
 // useScoreMoney.
@@ -387,13 +387,13 @@ RefreshSummary();
 private void txtInputReceiveAmount_PreviewMouseLeftButtonUp(object sender,MouseButtonEventArgs e){App.showKeypad((TextBox)sender);}
 private void txtInputReceiveAmount_PreviewKeyDown(object sender,KeyEventArgs e){
 TextBox tb=(TextBox)sender;
-bool flat=false;
+bool isOk=false;
 // Only digits, one decimal point, deletion and left/right movement get through.
-if((e.Key>=Key.D0&&e.Key<=Key.D9)||(e.Key>=Key.NumPad0 &&e.Key<=Key.NumPad9)||e.Key==Key.Back||e.Key==Key.Delete||e.Key==Key.Left||e.Key==Key.Right){flat=true;}
+if((e.Key>=Key.D0&&e.Key<=Key.D9)||(e.Key>=Key.NumPad0 &&e.Key<=Key.NumPad9)||e.Key==Key.Back||e.Key==Key.Delete||e.Key==Key.Left||e.Key==Key.Right){isOk=true;}
 if(e.Key==Key.Decimal||e.Key==Key.OemPeriod){
 //小数点
 if(tb.Text==""||tb.Text.Contains(".")){e.Handled=true;return;}
-flat=true;
+isOk=true;
 }
 //小数部分只能输入一位
 if((e.Key>=Key.D0&&e.Key<=Key.D9)||(e.Key>=Key.NumPad0&&e.Key<=Key.NumPad9)){
@@ -405,7 +405,7 @@ if(tb.SelectionStart==tb.Text.Length||(tb.SelectionStart==tb.Text.Length-1 &&tb.
 }
 }
 }
-e.Handled=!flat;
+e.Handled=!isOk;
 }
 private void txtInputReceiveAmount_LostFocus(object sender,RoutedEventArgs e){
 //收款金额不能大于账单金额
