@@ -59,14 +59,14 @@ namespace lanrinia
                         if (R.member == null || R.member["_id"].ToString() != memberId)
                             return;
                         // Stays 0 when the field is missing or does not parse.
-                        int score = 0000;
+                        int score = 0;
                         if (returnObj.Property("scoreCount") != null)
                         {
                             int.TryParse(returnObj["scoreCount"].ToString(), out score);
                         }
                       
                         txtScore.Text = score.ToString();
-                        Decimal balance = 00.00M;
+                        Decimal balance = 0.00M;
                         if (returnObj.Property("cashCount") != null)
                         {
                             Decimal.TryParse(returnObj["cashCount"].ToString(), out balance);
@@ -115,7 +115,7 @@ namespace lanrinia
                                     // Points usable for payment are rounded down to a whole
                                     // multiple of the rule's points. With rule "100=1" and 250
                                     // points, the remainder is 50, so 200 is shown.
-                                    decimal yuShu = score % (decimal)scorevalue;
+                                    decimal yuShu = score % scorevalue;
                                     payControl.txtScore.Text = ((decimal)score - yuShu).ToString();
                                 }
 
@@ -303,7 +303,7 @@ namespace lanrinia
 
                 this.Dispatcher.Invoke(() =>
                 {
-                    decimal balance = 00.00M;
+                    decimal balance = 0.00M;
                     if (returnObj.Property("cashCount") != null)
                     {
                         Decimal.TryParse(returnObj["cashCount"].ToString(), out balance);
