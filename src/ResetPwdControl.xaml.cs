@@ -16,7 +16,7 @@ namespace lanrinia
     /// </summary>
     public partial class ResetPwdControl : UserControl
     {
-        private System.Windows.Forms.Timer t = new System.Windows.Forms.Timer();
+        private System.Windows.Forms.Timer countDownTimer = new System.Windows.Forms.Timer();
         private int countDown = 20;
 
         public ResetPwdControl()
@@ -111,8 +111,8 @@ namespace lanrinia
             txtCode.Focus();
             txtCode.SelectAll();
             txtPhone.Text = (string)R.member["loginName"];
-            t.Interval = 1000;
-            t.Tick += sendCountDown;
+            countDownTimer.Interval = 1000;
+            countDownTimer.Tick += sendCountDown;
 
             txtPwd.TextDecorations = new TextDecorationCollection(new[] {
                 new TextDecoration(TextDecorationLocation.Strikethrough, new Pen(Brushes.Black, 10)
@@ -146,7 +146,7 @@ namespace lanrinia
         private void btnSend_Click(object sender, RoutedEventArgs e)
         {
             btnSend.IsEnabled = false;
-            t.Start();
+            countDownTimer.Start();
             JObject requestJson = new JObject();
             requestJson["phone"] = txtPhone.Text;
             requestJson["type"] = "change_password";
@@ -173,9 +173,8 @@ namespace lanrinia
             var now = DateTime.Now;
             long currTime = DateUtils.ConvertDataTimeLong(now);
             int second = now.Second;
-            var sign = (currTime % 5) + "" + (currTime % 7) + "" + (currTime % 9) + ""
+            return (currTime % 5) + "" + (currTime % 7) + "" + (currTime % 9) + ""
                 + currTime + "" + (second % 5) + "" + (second % 7) + "" + (second % 9) + "";
-            return sign;
         }
 
         private void resetCountDown()
@@ -183,7 +182,7 @@ namespace lanrinia
             btnSend.Content = "发送验证码";
             btnSend.IsEnabled = true;
             countDown = 20;
-            t.Stop();
+            countDownTimer.Stop();
         }
 
         private void txtCode_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
