@@ -121,11 +121,11 @@ namespace lanrinia {
 
             if (sender == btnQQ) {
                 currentPayType = PayType.PAY_TYPE_SAOBEI_QPAY;
-                OnlinePayControl alipayControl = new OnlinePayControl();
-                alipayControl.payType = currentPayType;
-                alipayControl.orderType = R.ORDER_TYPE_PUSH_CASH;
-                alipayControl.receivablePrice = this.inputPrice.Text;
-                showDialog(alipayControl);
+                OnlinePayControl qqPayControl = new OnlinePayControl();
+                qqPayControl.payType = currentPayType;
+                qqPayControl.orderType = R.ORDER_TYPE_PUSH_CASH;
+                qqPayControl.receivablePrice = this.inputPrice.Text;
+                showDialog(qqPayControl);
                 return;
             }
 
@@ -208,7 +208,7 @@ namespace lanrinia {
             cashOrderLog["beforeBalance"] = beforeBalance;
 
 
-            BaseDAO.insert(BaseDAO.MEMBER_CASH_LOG, (Dictionary<string, object>)Common.BeanUtils.Json2Dic(cashOrderLog));
+            BaseDAO.insert(BaseDAO.MEMBER_CASH_LOG, Common.BeanUtils.Json2Dic(cashOrderLog));
             // Cleared only after the announcement above has read the amount from this box.
             this.inputPrice.Text = "";
 
@@ -304,8 +304,8 @@ namespace lanrinia {
 
             // Tag holds the log's _id, bound in the cell template.
             String id = (String)((TextBlock)sender).Tag;
-            Dictionary<string, object> _obj = BaseDAO.getById(BaseDAO.MEMBER_CASH_LOG, id);
-            JObject cashOrderLog = JObject.FromObject(_obj);
+            Dictionary<string, object> cashLog = BaseDAO.getById(BaseDAO.MEMBER_CASH_LOG, id);
+            JObject cashOrderLog = JObject.FromObject(cashLog);
             String memberId = (String)cashOrderLog["memberId"];
             string creator = (string)cashOrderLog["creator"];
 
