@@ -143,17 +143,17 @@ namespace lanrinia
             jData["orderItems"] = JArray.FromObject(UploadDataService.reBuildItems(orderItems));
 
             bool isTableOrder = (bool)R.orderInfo["isTableOrder"];
-            string bindUrl = R.online_pay_url;
+            string pushUrl = R.online_pay_url;
             // Table orders go to their own URL and are sent with orderStatus 5.
             if (isTableOrder)
             {
-                bindUrl = R.online_pay_table_url;
+                pushUrl = R.online_pay_table_url;
                 jData["orderStatus"] = OrderStatus.ORDER_TYPE_END;
             }
             // Both buttons stay disabled while the request is pending, so it cannot be posted twice.
             btnDone.IsEnabled = false;
             btnCancel.IsEnabled = false;
-            HttpTaskService.postData(bindUrl, jData, HttpVerb.POST, (Response resp) =>
+            HttpTaskService.postData(pushUrl, jData, HttpVerb.POST, (Response resp) =>
             {
                 // Controls may only be changed on the UI thread, so each response is handled
                 // through the Dispatcher.
