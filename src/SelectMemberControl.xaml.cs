@@ -128,10 +128,10 @@ namespace lanrinia
                     this.Dispatcher.Invoke((Action)(() =>
                     {
                         MsgBox.Show("添加会员成功","提示",MessageIconType.SUCCESS,MessageButtonType.DONE);
-                        SyncDoneEvent mdl = null;
-                        mdl = new SyncDoneEvent((Exception ex) =>
+                        SyncDoneEvent newMemberSynced = null;
+                        newMemberSynced = new SyncDoneEvent((Exception ex) =>
                         {
-                            syncMemberService.syncDone -= mdl;
+                            syncMemberService.syncDone -= newMemberSynced;
                             this.Dispatcher.Invoke((Action)(() =>
                             {
                                 txtInputData.Text = txtPhone.Text;
@@ -144,7 +144,7 @@ namespace lanrinia
                         // Levels are synced with members because the search joins MemberLevel for
                         // the discount and level name.
                         syncMemberLevelService.StartTask();
-                        syncMemberService.syncDone += mdl;
+                        syncMemberService.syncDone += newMemberSynced;
                         syncMemberService.StartTask();
 
                     }));
