@@ -757,7 +757,7 @@ namespace lanrinia
 
             // The int cast needs the status to be a boxed int. Orders with status 5 are shown
             // without being recalculated.
-            if ((int)R.orderInfo["status"] == 5)
+            if ((int)R.orderInfo["status"] == OrderStatus.ORDER_TYPE_END)
             {
                 return;
             }
