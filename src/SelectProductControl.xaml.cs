@@ -245,7 +245,6 @@ namespace lanrinia
         //点击菜品分类
         private void listType_SelectionChanged(MenuItemControl mi)
         {
-            Dictionary<String, Object> map = (Dictionary<String, Object>)mi.Tag;
             this.initPageControl();
         }
 

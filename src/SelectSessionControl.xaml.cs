@@ -73,7 +73,6 @@ namespace lanrinia
         {
             this.loadSessionFromDB();
             initDataGrid();
-            MainPage page = (MainPage) this.Tag;
             //没有单品记录
             if(MainPage.dt.Rows.Count == 0)
             {
@@ -195,7 +194,6 @@ namespace lanrinia
 
         private void StackPanel_GotFocus(object sender, RoutedEventArgs e)
         {
-            MainPage page = (MainPage)this.Tag;
             //没有单品记录
             if (MainPage.dt.Rows.Count == 0)
             {

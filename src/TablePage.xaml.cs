@@ -675,7 +675,6 @@ namespace lanrinia
             {
                 return;
             }
-            DataRow dr = (DataRow)tcl.Tag;
 
             if (currentTableCell != null)
             {
@@ -720,7 +719,6 @@ namespace lanrinia
             {
                 return;
             }
-            string tableCellId = dr["tableInfoId"].ToString();
             string tableOrderId = dr["tableOrderId"].ToString();
             R.orderInfo = dataSource.getOrderInfo(orderId);
             tableOrder = dataSource.getTableOrder(tableOrderId);
