@@ -155,8 +155,7 @@ namespace lanrinia
         /// <param name="clickMenu"></param>
         private void setScrollViewPosition(MenuItemControl clickMenu)
         {
-            double n = GetVerticalOffset(clickMenu, svMenu);
-            svMenu.ScrollToVerticalOffset(n);
+            svMenu.ScrollToVerticalOffset(GetVerticalOffset(clickMenu, svMenu));
         }
         /// <summary>
         /// Scrolls just enough to bring the child's bottom to the viewport's bottom. With viewport

@@ -168,8 +168,7 @@ namespace lanrinia
             using (MemoryStream ms = new MemoryStream()) {
                 BinaryFormatter formatter = new BinaryFormatter();
                 formatter.Serialize(ms, obj);
-                byte[] b = new byte[ms.Length];
-                b = ms.GetBuffer();
+                byte[] b = ms.GetBuffer();
                 ms.Close();
                 return b;
             }

@@ -104,8 +104,7 @@ namespace lanrinia
         //获取商品可选口味，无口味返回空list
         private List<string> getTagList(string productId)
         {
-            List<string> tagList = dataSource.getTagList(productId);
-            return tagList;
+            return dataSource.getTagList(productId);
         }
 
         private void btnClose_Click(object sender, RoutedEventArgs e)

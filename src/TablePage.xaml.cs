@@ -293,8 +293,7 @@ namespace lanrinia
 
         public void RefreshSummary()
         {
-            TablePayControl tpc = tablePayControl;
-            tpc.RefreshSummary();
+            tablePayControl.RefreshSummary();
         }
 
         public void setOrderItemCountAndDiscount(Dictionary<string, object> tableOrderParam = null,Dictionary<string,object> orderInfoParam=null)
@@ -1572,8 +1571,7 @@ namespace lanrinia
             {
                 return;
             }
-            bool b = (stpBG.Visibility == System.Windows.Visibility.Visible);
-            if (b)
+            if (stpBG.Visibility == System.Windows.Visibility.Visible)
             {
                 if (key == Key.Escape)
                 {
