@@ -40,7 +40,7 @@ namespace lanrinia
             // Name also names the page class: a click builds lanrinia.<Name>Page by reflection.
             // Each item needs a page class of that name with a parameterless constructor.
             mi.Name = "Main";
-            mi.Selected = (SelectedName == mi.Name) ? true : false;
+            mi.Selected = SelectedName == mi.Name;
             mi.MouseLeftButtonDown += mi_MouseLeftButtonDown;
             if (mi.Selected)
                 currentMenu = mi;
@@ -50,7 +50,7 @@ namespace lanrinia
                 mi = new MenuItemControl();
                 mi.txtTitle.Text = "桌台";
                 mi.Name = "Table";
-                mi.Selected = (SelectedName == mi.Name) ? true : false;
+                mi.Selected = SelectedName == mi.Name;
                 mi.MouseLeftButtonDown += mi_MouseLeftButtonDown;
                 if (mi.Selected)
                     currentMenu = mi;
@@ -60,7 +60,7 @@ namespace lanrinia
             mi = new MenuItemControl();
             mi.txtTitle.Text = "交班";
             mi.Name = "Switch";
-            mi.Selected = (SelectedName == mi.Name) ? true : false;
+            mi.Selected = SelectedName == mi.Name;
             mi.MouseLeftButtonDown += mi_MouseLeftButtonDown;
             if (mi.Selected)
                 currentMenu = mi;
@@ -69,7 +69,7 @@ namespace lanrinia
             mi = new MenuItemControl();
             mi.txtTitle.Text = "充值";
             mi.Name = "PutAccount";
-            mi.Selected = (SelectedName == mi.Name) ? true : false;
+            mi.Selected = SelectedName == mi.Name;
             mi.MouseLeftButtonDown += mi_MouseLeftButtonDown;
             if (mi.Selected)
                 currentMenu = mi;

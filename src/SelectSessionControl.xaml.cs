@@ -152,9 +152,9 @@ namespace lanrinia
             //创建时间
             entity.createTime = System.DateTime.Now;
             //会员信息
-            entity.memberInfo = R.member != null ? (Dictionary<string, object>)BeanUtils.CloneDictionary(R.member) : null;
+            entity.memberInfo = R.member != null ? BeanUtils.CloneDictionary(R.member) : null;
             //卖家信息
-            entity.sellerInfo = R.sellerUser != null ? (Dictionary<string, object>)BeanUtils.CloneDictionary(R.sellerUser) : null;
+            entity.sellerInfo = R.sellerUser != null ? BeanUtils.CloneDictionary(R.sellerUser) : null;
 
             // The cart, member and seller are cloned above before the reset runs, so the held copy
             // is not changed by the reset.

@@ -11,7 +11,7 @@ namespace lanrinia
         {
             // Only the exact string "1" hides the element; "0" or any other value shows it. A null
             // value throws.
-            var isWeighing = value.ToString() == "1" ? true : false;
+            var isWeighing = value.ToString() == "1";
             if (isWeighing)
             {
                  return Visibility.Collapsed;
