@@ -573,9 +573,9 @@ namespace lanrinia
                 if (tableStatus == "2")
                 {
                     cellStatus = TableCellStatus.USE;
-                    decimal p=0;
-                    decimal.TryParse(row["totalPrice"].ToString(), out p);
-                    ctlTableCell.PriceText = "¥ "+p;
+                    decimal totalPrice=0;
+                    decimal.TryParse(row["totalPrice"].ToString(), out totalPrice);
+                    ctlTableCell.PriceText = "¥ "+totalPrice;
                 }
                 else if (string.IsNullOrEmpty(tableStatus) || tableStatus=="5")
                 {
@@ -741,8 +741,8 @@ namespace lanrinia
             dt.Clear();
             if (tableOrder != null)
             {
-                DataRow workerTable = (DataRow)currentTableCell.Tag;
-                DataTable tmpDt = dataSource.getOrderItems(tableOrder["_id"] as string, workerTable["tableInfoId"] as string);
+                DataRow tableRow = (DataRow)currentTableCell.Tag;
+                DataTable tmpDt = dataSource.getOrderItems(tableOrder["_id"] as string, tableRow["tableInfoId"] as string);
                 // An empty result leaves the cleared static table in place, keeping its columns
                 // for paging.
                 if (tmpDt.Rows.Count > 0)
