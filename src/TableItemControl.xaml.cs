@@ -136,13 +136,13 @@ namespace lanrinia
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
             //保存口味信息
-            JArray tagInfo2 = new JArray();
+            JArray savedTagInfo = new JArray();
             // Only tag entries with at least one item are written back to the row.
             foreach (JObject tag in tagInfo)
             {
                 if (((JArray)tag["items"]).Count != 0)
                 {
-                    tagInfo2.Add(tag);
+                    savedTagInfo.Add(tag);
                 }
             }
             //验证数量
@@ -159,7 +159,7 @@ namespace lanrinia
                 App.showToast("口味设置的数量超过商品总数，请调整后再保存！");
                 return;
             }
-            drv["tagInfo"] = tagInfo2.ToString();
+            drv["tagInfo"] = savedTagInfo.ToString();
             if (mp is TablePage)
             {
                 // A detached row no longer belongs to its table; this is reported as the order
@@ -255,8 +255,8 @@ namespace lanrinia
 
         private void setStatusColor()
         {
-            MakeStatusConvert mck = new MakeStatusConvert();
-            object result = mck.Convert(txtStatus.Text, null, null, null);
+            MakeStatusConvert converter = new MakeStatusConvert();
+            object result = converter.Convert(txtStatus.Text, null, null, null);
             BrushConverter bc = new BrushConverter();
             // The converter may return a colour string or a Brush; any other result leaves the
             // current colour unchanged.
