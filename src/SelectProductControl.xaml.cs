@@ -273,13 +273,13 @@ namespace lanrinia
             if ((Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control && (e.Key == Key.Up || e.Key == Key.Down))
             {
                 int totalBtn = leftMenu.spMenuBar.Children.Count;
-                int total = leftMenu.selectedIndex;
-                total += e.Key == Key.Up ? -1 : 1;
+                int menuIndex = leftMenu.selectedIndex;
+                menuIndex += e.Key == Key.Up ? -1 : 1;
                 // This wraps both ways. With 5 buttons, Up from 0 gives -1, then 4; Down from 4
                 // gives 5 % 5 = 0. With no buttons, the modulo throws DivideByZeroException.
-                total = total < 0 ? (total + totalBtn) : total;
-                total = total % totalBtn;
-                UIElement ue = leftMenu.spMenuBar.Children[total];
+                menuIndex = menuIndex < 0 ? (menuIndex + totalBtn) : menuIndex;
+                menuIndex = menuIndex % totalBtn;
+                UIElement ue = leftMenu.spMenuBar.Children[menuIndex];
                 ue.Focus();
                 // A synthetic left mouse-down makes the menu run its own click handling, as if the
                 // button were tapped.
@@ -323,40 +323,40 @@ namespace lanrinia
             DataTable table = (DataTable)Common.ReflectionUtils.getStaticFieldValue(mp.GetType(), "dt");
             // _id must hold a string here, or this cast throws.
             string productid = (string)dr["_id"];
-            DataRow rrFind = null;
-            int ii = 0;
+            DataRow orderRow = null;
+            int rowIndex = 0;
             foreach (DataRow r in table.Rows)
             {
                 if (r["_id"].Equals(productid))
                 {
-                    rrFind = r;
+                    orderRow = r;
                     //选中已有的项目
-                    Common.ReflectionUtils.setStaticFieldValue(mp.GetType(), "selectAllIndex", ii);
+                    Common.ReflectionUtils.setStaticFieldValue(mp.GetType(), "selectAllIndex", rowIndex);
                     break;
                 }
-                ii++;
+                rowIndex++;
             }
 
-            if (rrFind == null)
+            if (orderRow == null)
             {
-                rrFind = table.NewRow();
-                rrFind["_id"] = productid;
-                rrFind["count"] = 1;
-                rrFind["productNo"] = dr["productNo"];
-                rrFind["name"] = dr["name"];
-                rrFind["sellPrice"] = dr["sellPrice"];
-                rrFind["isDiscountStr"] = dr["isDiscountStr"];
-                rrFind["isNeedMake"] = dr["isNeedMake"];
-                rrFind["tagInfo"] = "[]";
+                orderRow = table.NewRow();
+                orderRow["_id"] = productid;
+                orderRow["count"] = 1;
+                orderRow["productNo"] = dr["productNo"];
+                orderRow["name"] = dr["name"];
+                orderRow["sellPrice"] = dr["sellPrice"];
+                orderRow["isDiscountStr"] = dr["isDiscountStr"];
+                orderRow["isNeedMake"] = dr["isNeedMake"];
+                orderRow["tagInfo"] = "[]";
 
-                table.Rows.Add(rrFind);
+                table.Rows.Add(orderRow);
 
                 //选中最新增的项目
                 Common.ReflectionUtils.setStaticFieldValue(mp.GetType(), "selectAllIndex", (table.Rows.Count - 1));
                 if (mp is TablePage)
                 {
-                    rrFind["makeStatus"] = MakeStatus.已提交.ToString();
-                    ((TablePage)mp).updateOrderItem(rrFind);
+                    orderRow["makeStatus"] = MakeStatus.已提交.ToString();
+                    ((TablePage)mp).updateOrderItem(orderRow);
  
                 }
 
@@ -364,14 +364,14 @@ namespace lanrinia
             else {
                 // Picking an item already on the order adds one to its count, parsed as decimal. A
                 // new item starts at 1.
-                string count = rrFind["count"].ToString();
+                string count = orderRow["count"].ToString();
                 decimal countDec = decimal.Parse(count);
                 countDec++;
-                rrFind["count"] = countDec;
+                orderRow["count"] = countDec;
 
                 if (mp is TablePage)
                 {
-                    ((TablePage)mp).updateOrderItem(rrFind);
+                    ((TablePage)mp).updateOrderItem(orderRow);
  
                 }
             }
