@@ -127,12 +127,12 @@ namespace lanrinia
                         Button btn = this.FindName("btn" + (i + 1)) as Button;
                         btn.Visibility = Visibility.Collapsed;
                     }
-                    Button btn1 = this.FindName("btn" + pageNo) as Button;
-                    btn1.Background = greenColor;
-                    btn1.Foreground = whiteColor;
+                    Button currentPageBtn = this.FindName("btn" + pageNo) as Button;
+                    currentPageBtn.Background = greenColor;
+                    currentPageBtn.Foreground = whiteColor;
                     // The current page's button is disabled so clicking it cannot fire the page
                     // event again.
-                    btn1.IsEnabled = false;
+                    currentPageBtn.IsEnabled = false;
                 }
                 else
                 {
@@ -155,16 +155,16 @@ namespace lanrinia
                     //设置数字
                     for (int i = 1; i <= 5; i++)
                     {
-                        string num = (middleNum + i - 3).ToString();
+                        string pageText = (middleNum + i - 3).ToString();
                         Button btn = this.FindName("btn" + i) as Button;
-                        btn.Content = num;
-                        if (int.Parse(num) == pageNo)
+                        btn.Content = pageText;
+                        if (int.Parse(pageText) == pageNo)
                         {
                             btn.Background = greenColor;
                             btn.Foreground = whiteColor;
                             btn.IsEnabled = false;
                         }
-                        if (int.Parse(num) > TotalPage)
+                        if (int.Parse(pageText) > TotalPage)
                         {
                             btn.Visibility = Visibility.Collapsed;
                         }

@@ -73,7 +73,7 @@ namespace lanrinia
         private void reloadMenu()
         {
             selectedIndex = 0;
-            int tempIndex = 0;
+            int itemIndex = 0;
             foreach (MenuItemControl mi in spMenuBar.Children)
             {
                 Dictionary<string, object> menuItem = (Dictionary<string, object>)mi.Tag;
@@ -85,7 +85,7 @@ namespace lanrinia
                     mi.txtTitle.Text += "(" + typeCount + ")";
                 if (mi.Selected)
                 {
-                    selectedIndex = tempIndex;
+                    selectedIndex = itemIndex;
                     mi.Background = selectedBG;
                     mi.txtTitle.Foreground = greenColor;
                     mi.lineLeft.Stroke = greenColor;
@@ -98,7 +98,7 @@ namespace lanrinia
                     mi.lineLeft.Stroke = defaultBG;
                     mi.borderLine.BorderThickness = new Thickness(1, 0, 1, 1);
                 }
-                tempIndex++;
+                itemIndex++;
             }
         }
 
@@ -168,8 +168,8 @@ namespace lanrinia
             Point p = generalTransform.Transform(new Point(child.Margin.Left, child.Margin.Top));
             Rect bounds = new Rect(p, child.RenderSize);
             double endOffset = bounds.Bottom - scrollViewer.ViewportHeight > scrollViewer.ViewportHeight ? scrollViewer.ViewportHeight : bounds.Bottom;
-            double num = scrollViewer.VerticalOffset + (endOffset - scrollViewer.ViewportHeight);
-            return num < 0 ? 0 : num;
+            double offset = scrollViewer.VerticalOffset + (endOffset - scrollViewer.ViewportHeight);
+            return offset < 0 ? 0 : offset;
         }
     }
 }
