@@ -83,31 +83,31 @@ namespace lanrinia
         private void Btn_Click(object sender, RoutedEventArgs e)
         {
             Button btn = (Button)sender;
-            bool flag = (bool)btn.Tag;
-            if (flag)
+            bool isSelected = (bool)btn.Tag;
+            if (isSelected)
             {
                 btn.Foreground = (Brush)new BrushConverter().ConvertFromString("#666");
-                flag = false;
+                isSelected = false;
             }
             else
             {
                 btn.Foreground = (Brush)Application.Current.Resources["DefaultGreen"];
-                flag = true;
+                isSelected = true;
             }
-            btn.Tag = flag;
+            btn.Tag = isSelected;
 
             // The items array is rebuilt from every button in display order, replacing the old
             // array. Stored items with no matching button are dropped on the first click.
-            JArray arr = new JArray();
+            JArray items = new JArray();
             foreach (Button c in this.wpTag.Children)
             {
                 if ((bool)c.Tag)
                 {
-                    arr.Add(c.Content.ToString());
+                    items.Add(c.Content.ToString());
                 }
             }
             if (selectedTags != null)
-                selectedTags["items"] = arr;
+                selectedTags["items"] = items;
         }
 
         private void btnDel_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
