@@ -51,9 +51,9 @@ namespace lanrinia
         {
             // Tag must hold the MainPage that opened this pop-up; any other value makes the cast
             // throw.
-            MainPage m = (MainPage)this.Tag;
+            MainPage page = (MainPage)this.Tag;
             // Indexes dt.Rows by grid position, so the view must keep the table's row order.
-            m.setScanProduct(dt.Rows[this.dataGrid1.SelectedIndex]);
+            page.setScanProduct(dt.Rows[this.dataGrid1.SelectedIndex]);
             closePage();
         }
 

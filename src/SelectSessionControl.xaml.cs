@@ -168,15 +168,15 @@ namespace lanrinia
             using (MemoryStream ms = new MemoryStream()) {
                 BinaryFormatter formatter = new BinaryFormatter();
                 formatter.Serialize(ms, obj);
-                byte[] b = ms.GetBuffer();
+                byte[] bytes = ms.GetBuffer();
                 ms.Close();
-                return b;
+                return bytes;
             }
         }
         //反序列化方法
-        public static object Deserialize(byte[] b)
+        public static object Deserialize(byte[] bytes)
         {
-            using (MemoryStream ms = new MemoryStream(b))
+            using (MemoryStream ms = new MemoryStream(bytes))
             {
                 BinaryFormatter formatter = new BinaryFormatter();
                 object retVal = formatter.Deserialize(ms);
@@ -221,13 +221,13 @@ namespace lanrinia
         {
             // The list is cleared, saved and closed only inside this callback, never directly by
             // the click.
-            ClickEvent cancelEvent= new ClickEvent(()=> {
+            ClickEvent clearEvent= new ClickEvent(()=> {
                 sessionList.Clear();
                 selectedKey = null;
                 saveSessionToDB();
                 closePage();
             });
-            MsgBox.Show("是否要确认要清空所有会话?", "提示", MessageIconType.QUESTION, MessageButtonType.OK_CANCEL, cancelEvent, null, null);
+            MsgBox.Show("是否要确认要清空所有会话?", "提示", MessageIconType.QUESTION, MessageButtonType.OK_CANCEL, clearEvent, null, null);
         }
         /// <summary>
         /// 如果有配着，移除这个配着
