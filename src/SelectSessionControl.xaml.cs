@@ -73,7 +73,6 @@ namespace lanrinia
         {
             this.loadSessionFromDB();
             initDataGrid();
-            MainPage page = (MainPage) this.Tag;
             //没有单品记录
             if(MainPage.dt.Rows.Count == 0)
             {
@@ -153,9 +152,9 @@ namespace lanrinia
             //创建时间
             entity.createTime = System.DateTime.Now;
             //会员信息
-            entity.memberInfo = R.member != null ? (Dictionary<string, object>)BeanUtils.CloneDictionary(R.member) : null;
+            entity.memberInfo = R.member != null ? BeanUtils.CloneDictionary(R.member) : null;
             //卖家信息
-            entity.sellerInfo = R.sellerUser != null ? (Dictionary<string, object>)BeanUtils.CloneDictionary(R.sellerUser) : null;
+            entity.sellerInfo = R.sellerUser != null ? BeanUtils.CloneDictionary(R.sellerUser) : null;
 
             // The cart, member and seller are cloned above before the reset runs, so the held copy
             // is not changed by the reset.
@@ -169,16 +168,15 @@ namespace lanrinia
             using (MemoryStream ms = new MemoryStream()) {
                 BinaryFormatter formatter = new BinaryFormatter();
                 formatter.Serialize(ms, obj);
-                byte[] b = new byte[ms.Length];
-                b = ms.GetBuffer();
+                byte[] bytes = ms.GetBuffer();
                 ms.Close();
-                return b;
+                return bytes;
             }
         }
         //反序列化方法
-        public static object Deserialize(byte[] b)
+        public static object Deserialize(byte[] bytes)
         {
-            using (MemoryStream ms = new MemoryStream(b))
+            using (MemoryStream ms = new MemoryStream(bytes))
             {
                 BinaryFormatter formatter = new BinaryFormatter();
                 object retVal = formatter.Deserialize(ms);
@@ -195,7 +193,6 @@ namespace lanrinia
 
         private void StackPanel_GotFocus(object sender, RoutedEventArgs e)
         {
-            MainPage page = (MainPage)this.Tag;
             //没有单品记录
             if (MainPage.dt.Rows.Count == 0)
             {
@@ -224,13 +221,13 @@ namespace lanrinia
         {
             // The list is cleared, saved and closed only inside this callback, never directly by
             // the click.
-            ClickEvent cancelEvent= new ClickEvent(()=> {
+            ClickEvent clearEvent= new ClickEvent(()=> {
                 sessionList.Clear();
                 selectedKey = null;
                 saveSessionToDB();
                 closePage();
             });
-            MsgBox.Show("是否要确认要清空所有会话?", "提示", MessageIconType.QUESTION, MessageButtonType.OK_CANCEL, cancelEvent, null, null);
+            MsgBox.Show("是否要确认要清空所有会话?", "提示", MessageIconType.QUESTION, MessageButtonType.OK_CANCEL, clearEvent, null, null);
         }
         /// <summary>
         /// 如果有配着，移除这个配着

@@ -293,8 +293,7 @@ namespace lanrinia
 
         public void RefreshSummary()
         {
-            TablePayControl tpc = tablePayControl;
-            tpc.RefreshSummary();
+            tablePayControl.RefreshSummary();
         }
 
         public void setOrderItemCountAndDiscount(Dictionary<string, object> tableOrderParam = null,Dictionary<string,object> orderInfoParam=null)
@@ -574,9 +573,9 @@ namespace lanrinia
                 if (tableStatus == "2")
                 {
                     cellStatus = TableCellStatus.USE;
-                    decimal p=0;
-                    decimal.TryParse(row["totalPrice"].ToString(), out p);
-                    ctlTableCell.PriceText = "¥ "+p;
+                    decimal totalPrice=0;
+                    decimal.TryParse(row["totalPrice"].ToString(), out totalPrice);
+                    ctlTableCell.PriceText = "¥ "+totalPrice;
                 }
                 else if (string.IsNullOrEmpty(tableStatus) || tableStatus=="5")
                 {
@@ -675,7 +674,6 @@ namespace lanrinia
             {
                 return;
             }
-            DataRow dr = (DataRow)tcl.Tag;
 
             if (currentTableCell != null)
             {
@@ -720,7 +718,6 @@ namespace lanrinia
             {
                 return;
             }
-            string tableCellId = dr["tableInfoId"].ToString();
             string tableOrderId = dr["tableOrderId"].ToString();
             R.orderInfo = dataSource.getOrderInfo(orderId);
             tableOrder = dataSource.getTableOrder(tableOrderId);
@@ -744,8 +741,8 @@ namespace lanrinia
             dt.Clear();
             if (tableOrder != null)
             {
-                DataRow workerTable = (DataRow)currentTableCell.Tag;
-                DataTable tmpDt = dataSource.getOrderItems(tableOrder["_id"] as string, workerTable["tableInfoId"] as string);
+                DataRow tableRow = (DataRow)currentTableCell.Tag;
+                DataTable tmpDt = dataSource.getOrderItems(tableOrder["_id"] as string, tableRow["tableInfoId"] as string);
                 // An empty result leaves the cleared static table in place, keeping its columns
                 // for paging.
                 if (tmpDt.Rows.Count > 0)
@@ -757,7 +754,7 @@ namespace lanrinia
 
             // The int cast needs the status to be a boxed int. Orders with status 5 are shown
             // without being recalculated.
-            if ((int)R.orderInfo["status"] == 5)
+            if ((int)R.orderInfo["status"] == OrderStatus.ORDER_TYPE_END)
             {
                 return;
             }
@@ -1574,8 +1571,7 @@ namespace lanrinia
             {
                 return;
             }
-            bool b = (stpBG.Visibility == System.Windows.Visibility.Visible);
-            if (b)
+            if (stpBG.Visibility == System.Windows.Visibility.Visible)
             {
                 if (key == Key.Escape)
                 {
