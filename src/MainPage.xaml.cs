@@ -729,13 +729,13 @@ namespace lanrinia
                 count = 0.1m;
             }
             string itemId = dr["_id"].ToString();
-            foreach (DataRow r1 in dt.Rows)
+            foreach (DataRow r in dt.Rows)
             {
-                string itemId2 = r1["_id"].ToString();
-                if (itemId2.Equals(itemId))
+                string rowId = r["_id"].ToString();
+                if (rowId.Equals(itemId))
                 {
 
-                    r1["count"] = count;
+                    r["count"] = count;
                     reloadData();
                     // The buffer is only cleared when the selected row is found in dt.
                     sb.Clear();
@@ -773,7 +773,7 @@ namespace lanrinia
 
             string productNo = sb.ToString();
 
-            bool flag = false;
+            bool isWeighed = false;
             DataTable dtProduct = null;
             // A 13-character code is tried as a weighed item first. It only counts as weighed when
             // exactly one deployed weighing product has that code; otherwise it falls through to
@@ -786,10 +786,10 @@ namespace lanrinia
                 dtProduct = SQLiteConn.GetInstance().getDataTable(sql);
                 if (dtProduct.Rows.Count == 1)
                 {
-                    flag = true;
+                    isWeighed = true;
                 }
             }
-            if (flag)
+            if (isWeighed)
             {
                 // The last 13-digit code is read as positions 2–6 for the weighing code and
                 // positions 7–11 for the amount, with a point inserted after the third digit. For
@@ -842,22 +842,22 @@ namespace lanrinia
         {
             // A weighed row's productNo is the full scanned code, so the same label scanned twice
             // in one order is rejected rather than added again.
-            string itemId = (string)row["productNo"];
+            string productNo = (string)row["productNo"];
 
-            bool flag = false;
-            int i2 = 0;
+            bool found = false;
+            int rowIndex = 0;
             foreach (DataRow r in dt.Rows)
             {
-                string item_Id = r["productNo"].ToString();
-                if (item_Id.Equals(itemId))
+                string rowProductNo = r["productNo"].ToString();
+                if (rowProductNo.Equals(productNo))
                 {
                     App.showToast("该笔订单中,此条码已经被扫过了");
                     return;
 
                 }
-                i2++;
+                rowIndex++;
             }
-            if (!flag)
+            if (!found)
             {
                 DataRow newRow = dt.NewRow();
                 newRow.ItemArray = row.ItemArray;
@@ -878,25 +878,25 @@ namespace lanrinia
         {
             string itemId = (string)row["_id"];
 
-            bool flag = false;
-            int i2 = 0;
+            bool found = false;
+            int rowIndex = 0;
             foreach (DataRow r in dt.Rows)
             {
-                string item_Id = r["_id"].ToString();
-                if (item_Id.Equals(itemId))
+                string rowId = r["_id"].ToString();
+                if (rowId.Equals(itemId))
                 {
-                    flag = true;
+                    found = true;
                     decimal count = decimal.Parse(r["count"].ToString());
                     r["count"] = count + 1;
                     // Pointing selectAllIndex at the existing row makes initPageControl move to
                     // its page and select it.
-                    selectAllIndex = i2;
+                    selectAllIndex = rowIndex;
                     break;
 
                 }
-                i2++;
+                rowIndex++;
             }
-            if (!flag)
+            if (!found)
             {
                 DataRow newRow = dt.NewRow();
                 newRow.ItemArray = row.ItemArray;
