@@ -20,7 +20,7 @@ namespace lanrinia
             InitializeComponent();
         }
         DataTable dt = null;
-        string isCurrent = "";
+        string currentTab = "";
 
         private Dictionary<string, JObject> pickupOrderDic = new Dictionary<string, JObject>();
 
@@ -86,10 +86,10 @@ namespace lanrinia
                 string sql_name = @"SELECT p.`_id`,p.`name` FROM orderitem item,productinfo p
                                 WHERE item.`productId` = p.`_id`
                                  AND item.`orderId` = '" + escapeSql(orderId) + @"' LIMIT 1";
-                DataTable dt1 = Common.SQLiteConn.GetInstance().getDataTable(sql_name);
-                if (dt1.Rows.Count > 0)
+                DataTable nameTable = Common.SQLiteConn.GetInstance().getDataTable(sql_name);
+                if (nameTable.Rows.Count > 0)
                 {
-                    dr["name"] = dt1.Rows[0]["name"];
+                    dr["name"] = nameTable.Rows[0]["name"];
                 }
                 int payType = int.Parse(dr["payType"].ToString());
                 dr["payTypeStr"] = PayType.ToString(payType);
@@ -125,10 +125,10 @@ namespace lanrinia
 
         private void btnCurrent_Click(object sender, RoutedEventArgs e)
         {
-            // isCurrent records the active tab ("Current", "Pickup" or "Previous"). Clicking the
+            // currentTab records the active tab ("Current", "Pickup" or "Previous"). Clicking the
             // active tab again does nothing. showOrderDetailControl also reads this value.
-            if (this.isCurrent == "Current") return;
-            this.isCurrent = "Current";          
+            if (this.currentTab == "Current") return;
+            this.currentTab = "Current";          
             btnCurrent.Background = Application.Current.Resources["DefaultGreen"] as Brush;
             btnCurrent.Foreground = Application.Current.Resources["DefaultWhite"] as Brush;
             btnPickup.Background = Application.Current.Resources["DefaultWhite"] as Brush;
@@ -152,8 +152,8 @@ namespace lanrinia
 
         private void btnPickup_Click(object sender, RoutedEventArgs e)
         {
-            if (this.isCurrent == "Pickup") return;
-            this.isCurrent = "Pickup";
+            if (this.currentTab == "Pickup") return;
+            this.currentTab = "Pickup";
             btnCurrent.Background = Application.Current.Resources["DefaultWhite"] as Brush;
             btnCurrent.Foreground = Application.Current.Resources["DefaultGreen"] as Brush;
             btnPickup.Background = Application.Current.Resources["DefaultGreen"] as Brush;
@@ -205,7 +205,7 @@ namespace lanrinia
             App.hidePopWin();
             // Reloads the order list of R.currentSessionId so changes made in a dialog show up.
             // The pickup rows and the shift history list are not that list, so they stay.
-            if (isCurrent != "Pickup" && dataGrid1.Visibility == Visibility.Visible)
+            if (currentTab != "Pickup" && dataGrid1.Visibility == Visibility.Visible)
                 reloadData();
         }
 
@@ -280,7 +280,7 @@ namespace lanrinia
         {
             // Pickup rows come from the server, so the detail dialog needs the JSON kept in
             // pickupOrderDic. Rows not in it open nothing.
-            if (isCurrent == "Pickup")
+            if (currentTab == "Pickup")
             {
                 if (!pickupOrderDic.ContainsKey(orderId))
                     return;
@@ -308,25 +308,25 @@ namespace lanrinia
 
         private void btnPrevious_Click(object sender, RoutedEventArgs e)
         {
-            long c = BaseDAO.getCountByWhere(BaseDAO.OFFLINE_SESSION, " status = 'END' ");
+            long sessionCount = BaseDAO.getCountByWhere(BaseDAO.OFFLINE_SESSION, " status = 'END' ");
             // A click while already on this tab refreshes the history list. btnSessionBack relies
             // on this to leave a past shift's order list.
-            if (this.isCurrent == "Previous")
+            if (this.currentTab == "Previous")
             {
-                if (c > 0)
+                if (sessionCount > 0)
                 {
-                    InitHistoryPageControl(c);
+                    InitHistoryPageControl(sessionCount);
                 }
                 return;
             }
 
-            if (c == 0)
+            if (sessionCount == 0)
             {
                 App.showToast("无历史班次信息");
                 return;
             }
             // Set only once the tab really switches, so the tab shown keeps its state.
-            this.isCurrent = "Previous";
+            this.currentTab = "Previous";
             btnCurrent.Background = Application.Current.Resources["DefaultWhite"] as Brush;
             btnCurrent.Foreground = Application.Current.Resources["DefaultGreen"] as Brush;
             btnPickup.Background = Application.Current.Resources["DefaultWhite"] as Brush;
@@ -336,7 +336,7 @@ namespace lanrinia
             spQuery.Visibility = Visibility.Collapsed;
             pageControl.Visibility = Visibility.Visible;
             dataGrid1.Columns[3].Visibility = Visibility.Visible;
-            InitHistoryPageControl(c);           
+            InitHistoryPageControl(sessionCount);           
 
         }
         private void InitHistoryPageControl(long count)
@@ -413,11 +413,11 @@ join User u on os.creator = u._id where os.endTime is not null order by os.endTi
                     // Rebuilt on every query and keyed by order _id. A duplicate id keeps the last
                     // object.
                     pickupOrderDic.Clear();                    
-                    foreach (JObject jb in items)
+                    foreach (JObject pickupOrder in items)
                     {
-                        string orderId = (string)jb["_id"];
-                        pickupOrderDic[orderId] = jb;
-                        JArray orderItems = (JArray)jb["orderItems"];
+                        string orderId = (string)pickupOrder["_id"];
+                        pickupOrderDic[orderId] = pickupOrder;
+                        JArray orderItems = (JArray)pickupOrder["orderItems"];
                         // The first item's name stands for the order, so orderItems must not be
                         // empty.
                         string name = (string)orderItems[0]["name"];                        
@@ -428,15 +428,15 @@ join User u on os.creator = u._id where os.endTime is not null order by os.endTi
                             totalCount += (int)item["count"];
                         }
                         DataRow dr = dt.NewRow();
-                        dr["_id"] = jb["_id"];
+                        dr["_id"] = pickupOrder["_id"];
                         dr["name"] = name;
                         dr["totalCount"] = totalCount;                        
-                        dr["payMoney"] = jb["payMoney"];
+                        dr["payMoney"] = pickupOrder["payMoney"];
                         // Pickup orders show 0 for store-received money and refund.
                         dr["storeReviceMoney"] = 0;
                         dr["returnPrice"] = 0;
-                        dr["payType"] = jb["payType"];
-                        dr["createTime"] = jb["createTime"];
+                        dr["payType"] = pickupOrder["payType"];
+                        dr["createTime"] = pickupOrder["createTime"];
                         int payType = int.Parse(dr["payType"].ToString());
                         dr["payTypeStr"] = PayType.ToString(payType);                       
                         dr["createTimeStr"] = DateUtils.ConvertLongDateTime(long.Parse(dr["createTime"].ToString())).ToString("yyyy/MM/dd HH:mm");
