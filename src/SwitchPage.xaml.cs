@@ -260,8 +260,7 @@ namespace lanrinia
                                         on maxOrder.orderCreateTime = oi.createTime
                                         inner join OfflineSessionOrder oso on oso.orderId = oi._id and oso.sessionId = '{0}'
                                         where oi.status != 5";
-            var dt = Common.SQLiteConn.GetInstance().getDataTable(string.Format(sql, escapeSql(offlineSessionId)));
-            return dt;
+            return Common.SQLiteConn.GetInstance().getDataTable(string.Format(sql, escapeSql(offlineSessionId)));
         }
 
         private void btnMessage_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
