@@ -21,7 +21,7 @@ namespace lanrinia
         private JObject pickupOrder = null;
         private JArray orderItems;
         private Dictionary<string, object> orderInfo = null;
-        private string whereStr = null;
+        private string itemsSql = null;
         private DataTable dt = null;
         private string phone;
         private bool isAllReturn = false;
@@ -58,10 +58,10 @@ namespace lanrinia
             // The CASE maps isWeighing to exactly 1 or 0, so the row handlers can compare it with
             // "1". The inner join drops order items whose product is missing from ProductInfo.
             // Quotes in orderId are doubled so the value stays one SQL string literal.
-            whereStr = "select oi.*,case when pi.isWeighing = 1 then 1 else 0 end  as isWeighing from OrderItem oi inner join ProductInfo pi on oi.productId = pi._id where oi.orderId = '" + (orderId ?? "").Replace("'", "''") + "'";
+            itemsSql = "select oi.*,case when pi.isWeighing = 1 then 1 else 0 end  as isWeighing from OrderItem oi inner join ProductInfo pi on oi.productId = pi._id where oi.orderId = '" + (orderId ?? "").Replace("'", "''") + "'";
 
 
-            dt = SQLiteConn.GetInstance().getDataTable(whereStr);
+            dt = SQLiteConn.GetInstance().getDataTable(itemsSql);
 
 
 
@@ -77,18 +77,18 @@ namespace lanrinia
             {
                 // A return is allowed only once: any row with a positive returnCount means this
                 // order was already returned, so the confirm button is locked.
-                bool hasHasRetrunCount = false;
+                bool hasReturnCount = false;
                 foreach (DataRow dr in dt.Rows)
                 {
                     decimal returnCount = decimal.Parse(dr["returnCount"].ToString());
                     if(returnCount > 0)
                     {
-                        hasHasRetrunCount = true;
+                        hasReturnCount = true;
                         break;
                     }
                 }
                 btnConfirm.Visibility = Visibility.Visible;
-                if(!hasHasRetrunCount)
+                if(!hasReturnCount)
                 {
                     this.dataGrid1.Columns[4].Visibility = Visibility.Visible;
 
@@ -291,7 +291,7 @@ namespace lanrinia
         private void confirmReturn()
         {
 
-            bool hasHasRetrunCount = false;
+            bool hasReturnCount = false;
 
             foreach (DataRow dr in dt.Rows)
             {
@@ -306,10 +306,10 @@ namespace lanrinia
                 decimal count = decimal.Parse(dr["count"].ToString());
                 if (returnCount > 0)
                 {
-                    hasHasRetrunCount = true;
+                    hasReturnCount = true;
                 }
             }
-            if(!hasHasRetrunCount)
+            if(!hasReturnCount)
             {
                 App.showToast("请选择要退货的商品!");
                 return;
