@@ -338,7 +338,7 @@ namespace lanrinia
                     {
                         if (returnCount > 0)
                         {
-                            returnCount = ((decimal)count);
+                            returnCount = count;
                             totalPrice += decimal.Parse(dr["itemPrice"].ToString());
                         }
 
