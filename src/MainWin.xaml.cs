@@ -78,11 +78,11 @@ namespace lanrinia
         {
             if ((Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control && (e.Key == Key.Up || e.Key == Key.Down))
             {
-                int num = pages.Count;
+                int pageCount = pages.Count;
                 currentPageIndex += e.Key == Key.Up ? -1 : 1;
                 // Wraps in both directions. With 4 pages, Up from 0 gives -1, then 3; Down from 3
                 // gives 4, then 0.
-                currentPageIndex = (currentPageIndex < 0 ? currentPageIndex + num : currentPageIndex) % num;
+                currentPageIndex = (currentPageIndex < 0 ? currentPageIndex + pageCount : currentPageIndex) % pageCount;
                 // A new page instance is created on every switch, so page state is not kept
                 // between visits.
                 frmMain.Content = Activator.CreateInstance(pages[currentPageIndex]);
@@ -112,8 +112,8 @@ namespace lanrinia
 
         private void menuPrint_Click(object sender, RoutedEventArgs e)
         {
-            PrintSettingsControl rgAddGoodsControl = new PrintSettingsControl();
-            App.showPopWin(rgAddGoodsControl);
+            PrintSettingsControl printSettingsControl = new PrintSettingsControl();
+            App.showPopWin(printSettingsControl);
 
         }
 
