@@ -9,7 +9,7 @@ namespace lanrinia
     /// </summary>
     public partial class StartupPage : Window
     {
-        private System.Threading.Timer CongestionTimer;
+        private System.Threading.Timer showLoginTimer;
 
         public StartupPage()
         {
@@ -19,8 +19,8 @@ namespace lanrinia
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             // Fires once after 3000 ms; period 0 disables repeats.
-            CongestionTimer = new System.Threading.Timer(
-            (objj) =>
+            showLoginTimer = new System.Threading.Timer(
+            (state) =>
             {
                 // Timer callbacks run on a pool thread; window calls need the UI thread.
                 this.Dispatcher.Invoke(new Action(
