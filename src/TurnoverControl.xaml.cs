@@ -174,7 +174,7 @@ namespace lanrinia
 
         private delegate void EnableButtonMethod();
         private void EnableButton() { btnPrint.IsEnabled = true; }
-        public void TestTimerCallback(Object state)
+        public void EnableButtonTimerCallback(Object state)
         {
             // Runs on a thread-pool thread, so the button change is posted to the UI thread. The
             // timer fires only once, so disposing it here is enough.
@@ -190,7 +190,7 @@ namespace lanrinia
                 PrinterManager.printSummary();
                 // The 3-second countdown starts only after printSummary returns, and Infinite
                 // stops it from repeating.
-                m_timerToEnableButton = new System.Threading.Timer(new TimerCallback(TestTimerCallback), null, 3000, System.Threading.Timeout.Infinite);
+                m_timerToEnableButton = new System.Threading.Timer(new TimerCallback(EnableButtonTimerCallback), null, 3000, System.Threading.Timeout.Infinite);
             }
             catch (Exception ex)
             {
