@@ -50,10 +50,10 @@ namespace lanrinia
                 string userId = dr["creator"].ToString();
 
 
-                Dictionary<string, object> u = BaseDAO.getById(BaseDAO.USER, userId);
+                Dictionary<string, object> creator = BaseDAO.getById(BaseDAO.USER, userId);
 
 
-                dr["name"] = (string)u["name"];
+                dr["name"] = (string)creator["name"];
 
 
 
@@ -86,12 +86,12 @@ namespace lanrinia
                     return;
                 }
                 btnSubmit.IsEnabled = false;
-                Dictionary<string, object> d = new Dictionary<string, object>();
-                d["creator"] = R.user["_id"].ToString();
-                d["content"] = txtMessage.Text.Trim();
-                d["createTime"] = DateUtils.ConvertDataTimeLong(DateTime.Now);
-                d["storeId"] = R.RegisterInfo["storeId"];
-                BaseDAO.insert(BaseDAO.MESSAGE_BOARD, d);
+                Dictionary<string, object> note = new Dictionary<string, object>();
+                note["creator"] = R.user["_id"].ToString();
+                note["content"] = txtMessage.Text.Trim();
+                note["createTime"] = DateUtils.ConvertDataTimeLong(DateTime.Now);
+                note["storeId"] = R.RegisterInfo["storeId"];
+                BaseDAO.insert(BaseDAO.MESSAGE_BOARD, note);
                 // A new note sorts first, so the first page is reloaded to show it.
                 pageControl.PageNo = 1;
                 reloadData();
