@@ -811,10 +811,10 @@ namespace lanrinia
             }
             else
             {
-                string sql2 = "select productNo,name,1.0 as `count`,sellPrice,_id, case when isDiscount = 1 then '是' else '否' end  as isDiscountStr, case when isWeighing = 1 then 1 else 0 end  as isWeighing, 0.0 as itemPrice, 0.0 as price, 0.0 as discount,isNeedMake,'[]' as tagInfo from " + BaseDAO.PRODUCT_INFO + " where isDeploy = 1 and productNo = '" + productNo.Replace("'", "''") + "' ";
+                string sql = "select productNo,name,1.0 as `count`,sellPrice,_id, case when isDiscount = 1 then '是' else '否' end  as isDiscountStr, case when isWeighing = 1 then 1 else 0 end  as isWeighing, 0.0 as itemPrice, 0.0 as price, 0.0 as discount,isNeedMake,'[]' as tagInfo from " + BaseDAO.PRODUCT_INFO + " where isDeploy = 1 and productNo = '" + productNo.Replace("'", "''") + "' ";
 
 
-                dtProduct = SQLiteConn.GetInstance().getDataTable(sql2);
+                dtProduct = SQLiteConn.GetInstance().getDataTable(sql);
 
                 if (dtProduct.Rows.Count == 1)
                 {
@@ -977,13 +977,13 @@ namespace lanrinia
                     // Change is the cash handed over minus the amount due. For example, 100
                     // received against 37.50 due gives 62.50.
                     change = storeReviceMoney - decimal.Parse(pay);
-                    string pStr = change.ToString();
+                    string changeText = change.ToString();
                     // A zero change is spoken as "零" rather than the digit.
                     if (change == 0)
                     {
-                        pStr = "零";
+                        changeText = "零";
                     }
-                    SpeakerUtils.Speak("收您" + storeReviceMoney + "元,找零" + pStr + "元");
+                    SpeakerUtils.Speak("收您" + storeReviceMoney + "元,找零" + changeText + "元");
                     SpeakerUtils.Speak("谢谢惠顾");
                 }
                 else if (payType == PayType.PAY_TYPE_POS)
@@ -1214,23 +1214,23 @@ namespace lanrinia
             {
                 decimal count = decimal.Parse(dr["count"].ToString());
                 decimal sellPrice = decimal.Parse(dr["sellPrice"].ToString());
-                Dictionary<string, object> dicD = new Dictionary<string, object>();
-                dicD["productId"] = dr["_id"].ToString();
-                dicD["name"] = dr["name"].ToString();
-                dicD["productNo"] = dr["productNo"].ToString();
-                dicD["orderId"] = newOrder["_id"].ToString();
-                dicD["count"] = count;
-                dicD["sellPrice"] = sellPrice;
-                dicD["itemPrice"] = dr["itemPrice"];
-                dicD["price"] = dr["price"];
-                dicD["discount"] = dr["discount"];
-                dicD["returnCount"] = 0;
+                Dictionary<string, object> orderItem = new Dictionary<string, object>();
+                orderItem["productId"] = dr["_id"].ToString();
+                orderItem["name"] = dr["name"].ToString();
+                orderItem["productNo"] = dr["productNo"].ToString();
+                orderItem["orderId"] = newOrder["_id"].ToString();
+                orderItem["count"] = count;
+                orderItem["sellPrice"] = sellPrice;
+                orderItem["itemPrice"] = dr["itemPrice"];
+                orderItem["price"] = dr["price"];
+                orderItem["discount"] = dr["discount"];
+                orderItem["returnCount"] = 0;
                 // Line breaks and every space are removed from the tag JSON, including spaces
                 // inside values.
-                dicD["tagInfo"] = dr["tagInfo"].ToString().Replace("\r\n", "").Replace(" ", "");
+                orderItem["tagInfo"] = dr["tagInfo"].ToString().Replace("\r\n", "").Replace(" ", "");
 
 
-                orderItems.Add(dicD);
+                orderItems.Add(orderItem);
             }
             newOrder["orderItems"] = orderItems;
             newOrder["productPrice"] = MyMath.Round(productPrice, 1);
