@@ -129,12 +129,12 @@ namespace lanrinia
                 else
                 {
                     string path = (string)sys.GetValue("InstallPath");
-                    ProcessStartInfo cs = new ProcessStartInfo();
-                    cs.WorkingDirectory = path;
+                    ProcessStartInfo startInfo = new ProcessStartInfo();
+                    startInfo.WorkingDirectory = path;
                     // The program is started through AutoUpdate.exe in the install path read from
                     // the registry.
-                    cs.FileName = "AutoUpdate.exe";
-                    Process.Start(cs);
+                    startInfo.FileName = "AutoUpdate.exe";
+                    Process.Start(startInfo);
                 }
                 sys.Close();
             }
