@@ -114,8 +114,8 @@ namespace lanrinia
             foreach (Dictionary<string, object> item in list)
             {
               
-                string storeList = "," +(string)item["__storeList"] + ",";
-                if (storeList.Contains(_seller_storeId))
+                string userStoreList = "," +(string)item["__storeList"] + ",";
+                if (userStoreList.Contains(_seller_storeId))
                 {
                     cbUserName.Items.Add(item["mobile"]);
                 }
