@@ -729,13 +729,13 @@ namespace lanrinia
                 count = 0.1m;
             }
             string itemId = dr["_id"].ToString();
-            foreach (DataRow r1 in dt.Rows)
+            foreach (DataRow r in dt.Rows)
             {
-                string itemId2 = r1["_id"].ToString();
-                if (itemId2.Equals(itemId))
+                string rowId = r["_id"].ToString();
+                if (rowId.Equals(itemId))
                 {
 
-                    r1["count"] = count;
+                    r["count"] = count;
                     reloadData();
                     // The buffer is only cleared when the selected row is found in dt.
                     sb.Clear();
@@ -773,7 +773,7 @@ namespace lanrinia
 
             string productNo = sb.ToString();
 
-            bool flag = false;
+            bool isWeighed = false;
             DataTable dtProduct = null;
             // A 13-character code is tried as a weighed item first. It only counts as weighed when
             // exactly one deployed weighing product has that code; otherwise it falls through to
@@ -786,10 +786,10 @@ namespace lanrinia
                 dtProduct = SQLiteConn.GetInstance().getDataTable(sql);
                 if (dtProduct.Rows.Count == 1)
                 {
-                    flag = true;
+                    isWeighed = true;
                 }
             }
-            if (flag)
+            if (isWeighed)
             {
                 // The last 13-digit code is read as positions 2–6 for the weighing code and
                 // positions 7–11 for the amount, with a point inserted after the third digit. For
@@ -811,10 +811,10 @@ namespace lanrinia
             }
             else
             {
-                string sql2 = "select productNo,name,1.0 as `count`,sellPrice,_id, case when isDiscount = 1 then '是' else '否' end  as isDiscountStr, case when isWeighing = 1 then 1 else 0 end  as isWeighing, 0.0 as itemPrice, 0.0 as price, 0.0 as discount,isNeedMake,'[]' as tagInfo from " + BaseDAO.PRODUCT_INFO + " where isDeploy = 1 and productNo = '" + productNo.Replace("'", "''") + "' ";
+                string sql = "select productNo,name,1.0 as `count`,sellPrice,_id, case when isDiscount = 1 then '是' else '否' end  as isDiscountStr, case when isWeighing = 1 then 1 else 0 end  as isWeighing, 0.0 as itemPrice, 0.0 as price, 0.0 as discount,isNeedMake,'[]' as tagInfo from " + BaseDAO.PRODUCT_INFO + " where isDeploy = 1 and productNo = '" + productNo.Replace("'", "''") + "' ";
 
 
-                dtProduct = SQLiteConn.GetInstance().getDataTable(sql2);
+                dtProduct = SQLiteConn.GetInstance().getDataTable(sql);
 
                 if (dtProduct.Rows.Count == 1)
                 {
@@ -842,22 +842,22 @@ namespace lanrinia
         {
             // A weighed row's productNo is the full scanned code, so the same label scanned twice
             // in one order is rejected rather than added again.
-            string itemId = (string)row["productNo"];
+            string productNo = (string)row["productNo"];
 
-            bool flag = false;
-            int i2 = 0;
+            bool found = false;
+            int rowIndex = 0;
             foreach (DataRow r in dt.Rows)
             {
-                string item_Id = r["productNo"].ToString();
-                if (item_Id.Equals(itemId))
+                string rowProductNo = r["productNo"].ToString();
+                if (rowProductNo.Equals(productNo))
                 {
                     App.showToast("该笔订单中,此条码已经被扫过了");
                     return;
 
                 }
-                i2++;
+                rowIndex++;
             }
-            if (!flag)
+            if (!found)
             {
                 DataRow newRow = dt.NewRow();
                 newRow.ItemArray = row.ItemArray;
@@ -878,25 +878,25 @@ namespace lanrinia
         {
             string itemId = (string)row["_id"];
 
-            bool flag = false;
-            int i2 = 0;
+            bool found = false;
+            int rowIndex = 0;
             foreach (DataRow r in dt.Rows)
             {
-                string item_Id = r["_id"].ToString();
-                if (item_Id.Equals(itemId))
+                string rowId = r["_id"].ToString();
+                if (rowId.Equals(itemId))
                 {
-                    flag = true;
+                    found = true;
                     decimal count = decimal.Parse(r["count"].ToString());
                     r["count"] = count + 1;
                     // Pointing selectAllIndex at the existing row makes initPageControl move to
                     // its page and select it.
-                    selectAllIndex = i2;
+                    selectAllIndex = rowIndex;
                     break;
 
                 }
-                i2++;
+                rowIndex++;
             }
-            if (!flag)
+            if (!found)
             {
                 DataRow newRow = dt.NewRow();
                 newRow.ItemArray = row.ItemArray;
@@ -977,13 +977,13 @@ namespace lanrinia
                     // Change is the cash handed over minus the amount due. For example, 100
                     // received against 37.50 due gives 62.50.
                     change = storeReviceMoney - decimal.Parse(pay);
-                    string pStr = change.ToString();
+                    string changeText = change.ToString();
                     // A zero change is spoken as "零" rather than the digit.
                     if (change == 0)
                     {
-                        pStr = "零";
+                        changeText = "零";
                     }
-                    SpeakerUtils.Speak("收您" + storeReviceMoney + "元,找零" + pStr + "元");
+                    SpeakerUtils.Speak("收您" + storeReviceMoney + "元,找零" + changeText + "元");
                     SpeakerUtils.Speak("谢谢惠顾");
                 }
                 else if (payType == PayType.PAY_TYPE_POS)
@@ -1214,23 +1214,23 @@ namespace lanrinia
             {
                 decimal count = decimal.Parse(dr["count"].ToString());
                 decimal sellPrice = decimal.Parse(dr["sellPrice"].ToString());
-                Dictionary<string, object> dicD = new Dictionary<string, object>();
-                dicD["productId"] = dr["_id"].ToString();
-                dicD["name"] = dr["name"].ToString();
-                dicD["productNo"] = dr["productNo"].ToString();
-                dicD["orderId"] = newOrder["_id"].ToString();
-                dicD["count"] = count;
-                dicD["sellPrice"] = sellPrice;
-                dicD["itemPrice"] = dr["itemPrice"];
-                dicD["price"] = dr["price"];
-                dicD["discount"] = dr["discount"];
-                dicD["returnCount"] = 0;
+                Dictionary<string, object> orderItem = new Dictionary<string, object>();
+                orderItem["productId"] = dr["_id"].ToString();
+                orderItem["name"] = dr["name"].ToString();
+                orderItem["productNo"] = dr["productNo"].ToString();
+                orderItem["orderId"] = newOrder["_id"].ToString();
+                orderItem["count"] = count;
+                orderItem["sellPrice"] = sellPrice;
+                orderItem["itemPrice"] = dr["itemPrice"];
+                orderItem["price"] = dr["price"];
+                orderItem["discount"] = dr["discount"];
+                orderItem["returnCount"] = 0;
                 // Line breaks and every space are removed from the tag JSON, including spaces
                 // inside values.
-                dicD["tagInfo"] = dr["tagInfo"].ToString().Replace("\r\n", "").Replace(" ", "");
+                orderItem["tagInfo"] = dr["tagInfo"].ToString().Replace("\r\n", "").Replace(" ", "");
 
 
-                orderItems.Add(dicD);
+                orderItems.Add(orderItem);
             }
             newOrder["orderItems"] = orderItems;
             newOrder["productPrice"] = MyMath.Round(productPrice, 1);
